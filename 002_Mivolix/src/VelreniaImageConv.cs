@@ -392,10 +392,10 @@ namespace Mivolix
 			        Pixels[PixelWriteIndexCounter] = System.Convert.ToByte( (pixel & 0xC0) >> 6 );
 			        PixelWriteCounter ++;
 		        }else if ( PixelWriteCounter == 1 ){
-			        Pixels[PixelWriteIndexCounter] = System.Convert.ToByte( (pixel & 0xC0) >> 4 );
+			        Pixels[PixelWriteIndexCounter] |= System.Convert.ToByte( (pixel & 0xC0) >> 4 );
 			        PixelWriteCounter ++;
 		        }else if ( PixelWriteCounter == 2 ){
-			        Pixels[PixelWriteIndexCounter] = System.Convert.ToByte( (pixel & 0xC0) >> 2 );
+			        Pixels[PixelWriteIndexCounter] |= System.Convert.ToByte( (pixel & 0xC0) >> 2 );
 			        PixelWriteCounter ++;
 		        }else{
 			        Pixels[PixelWriteIndexCounter] |= System.Convert.ToByte( pixel & 0xC0);
@@ -417,22 +417,22 @@ namespace Mivolix
 			        Pixels[PixelWriteIndexCounter] = System.Convert.ToByte( (pixel & 0x80) >> 7 );
 			        PixelWriteCounter ++;
 		        }else if ( PixelWriteCounter == 1 ){
-			        Pixels[PixelWriteIndexCounter] = System.Convert.ToByte( (pixel & 0x80) >> 6 );
+			        Pixels[PixelWriteIndexCounter] |= System.Convert.ToByte( (pixel & 0x80) >> 6 );
 			        PixelWriteCounter ++;
 		        }else if ( PixelWriteCounter == 2 ){
-			        Pixels[PixelWriteIndexCounter] = System.Convert.ToByte( (pixel & 0x80) >> 5 );
+			        Pixels[PixelWriteIndexCounter] |= System.Convert.ToByte( (pixel & 0x80) >> 5 );
 			        PixelWriteCounter ++;
 		        }else if ( PixelWriteCounter == 3 ){
-			        Pixels[PixelWriteIndexCounter] = System.Convert.ToByte( (pixel & 0x80) >> 4 );
+			        Pixels[PixelWriteIndexCounter] |= System.Convert.ToByte( (pixel & 0x80) >> 4 );
 			        PixelWriteCounter ++;
 		        }else if ( PixelWriteCounter == 4 ){
-			        Pixels[PixelWriteIndexCounter] = System.Convert.ToByte( (pixel & 0x80) >> 3 );
+			        Pixels[PixelWriteIndexCounter] |= System.Convert.ToByte( (pixel & 0x80) >> 3 );
 			        PixelWriteCounter ++;
 		        }else if ( PixelWriteCounter == 5 ){
-			        Pixels[PixelWriteIndexCounter] = System.Convert.ToByte( (pixel & 0x80) >> 2 );
+			        Pixels[PixelWriteIndexCounter] |= System.Convert.ToByte( (pixel & 0x80) >> 2 );
 			        PixelWriteCounter ++;
 		        }else if ( PixelWriteCounter == 6 ){
-			        Pixels[PixelWriteIndexCounter] = System.Convert.ToByte( (pixel & 0x80) >> 1 );
+			        Pixels[PixelWriteIndexCounter] |= System.Convert.ToByte( (pixel & 0x80) >> 1 );
 			        PixelWriteCounter ++;
 		        }else{
 			        Pixels[PixelWriteIndexCounter] |= System.Convert.ToByte( pixel & 0x80);
