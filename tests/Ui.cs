@@ -53,14 +53,15 @@ namespace Tests
                     boxes[1].SelectedIndex = filterIndex - 1;
                 }
 
-                // Pressed after the tick, so that a message box the dialog opens is answered too.
+                // Pressed after this tick returns: a message box that the dialog opens then still
+                // meets a running timer instead of blocking it.
                 Button button = dialog.Controls.OfType<Button>().First(b => b.Text == "Save" || b.Text == "Open");
                 dialog.BeginInvoke((Action)button.PerformClick);
             });
         }
 
         /// <summary>
-        /// Raises a key event on a control the way a key stroke does.
+        /// Raises an input event (a key, a click) on a control the way the user's input does.
         /// </summary>
         public static void Raise(Control control, string method, EventArgs e)
         {
