@@ -122,15 +122,22 @@ namespace Tests
             Assert.Empty(Directory.GetFiles(this.folder));
         }
 
-        [Fact]
-        public void MonospacedGivesEveryGlyphTheWidthOfTheWidestFromSpaceToZ()
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void MonospacedGivesEveryGlyphTheWidthOfTheWidestFromSpaceToZAndKeepsItsInk(bool italic)
         {
+            Ui.Find<CheckBox>(this.form, "checkBoxItalic").Checked = italic;
             MdcFont proportional = new MdcFont(this.Export("Proportional.mdcfont", 2));
             Ui.Find<CheckBox>(this.form, "chckBoxMono").Checked = true;
             MdcFont monospaced = new MdcFont(this.Export("Monospaced.mdcfont", 2));
 
             Assert.True(proportional.Widths.Distinct().Count() > 1);
             Assert.Equal(proportional.Widths.Take('Z' - ' ' + 1).Max(), monospaced.Widths.Distinct().Single());
+            for (int i = 0; i <= 'Z' - ' '; i++)
+            {
+                Assert.Equal(proportional.Ink(i), monospaced.Ink(i));
+            }
         }
 
         [Fact]

@@ -66,5 +66,22 @@ namespace Tests
             byte b = this.Data[this.Offsets[i] + (y * rowBytes) + (x / perByte)];
             return (b >> ((x % perByte) * bits)) & ((1 << bits) - 1);
         }
+
+        /// <summary>
+        /// The sum of the levels of glyph i.
+        /// </summary>
+        public int Ink(int i)
+        {
+            int sum = 0;
+            for (int y = 0; y < this.Height; y++)
+            {
+                for (int x = 0; x < this.Widths[i]; x++)
+                {
+                    sum += this.Pixel(i, x, y);
+                }
+            }
+
+            return sum;
+        }
     }
 }

@@ -231,6 +231,7 @@ namespace ElraZo
                         // The widest glyph from space (32) up to 'Z' (90) becomes the fixed width
                         // for the whole export, even when the exported range is different.
                         this.widthMonospaceVar = Math.Max(this.widthMonospaceVar, bitmap.Width);
+                        bitmap.Dispose();
                     }
 
                     // Antialiasing, monospace and output format have no change handlers; they are
@@ -1083,8 +1084,9 @@ namespace ElraZo
             if (this.checkBoxItalic.Checked == true)
             {
                 // Italic glyphs get twice the measured width, leaving room for slanted strokes
-                // that extend past the measured box. In proportional mode CutEdges trims the spare
-                // empty columns.
+                // that extend past the measured box. The glyph is drawn a quarter in, so it stays
+                // in the middle, where the monospace window is centred. In proportional mode
+                // CutEdges trims the spare empty columns.
                 x = x * 2;
             }
 
@@ -1092,8 +1094,8 @@ namespace ElraZo
 
             // The bitmap for the char.
             Bitmap bitmap = new Bitmap(x, y, PixelFormat.Format32bppArgb);
-            // Glyphs are drawn at the top-left with Near alignment, so every glyph of a font
-            // shares the same baseline row.
+            // Glyphs are drawn at the top with Near alignment, so every glyph of a font shares
+            // the same baseline row.
             using (Graphics g = Graphics.FromImage(bitmap))
             {
                 // Antialiasing produces partial alpha values, which the 2-bit export turns into
@@ -1109,7 +1111,7 @@ namespace ElraZo
                     {
                         format.Alignment = StringAlignment.Near;
                         format.LineAlignment = StringAlignment.Near;
-                        g.DrawString(temp, globalFont, brush, 0, 0, format);
+                        g.DrawString(temp, globalFont, brush, this.checkBoxItalic.Checked ? x / 4 : 0, 0, format);
                     }
                 }
 
@@ -1306,7 +1308,7 @@ namespace ElraZo
                 // A failed parse comes back as -1 and is rejected by firstChar < 0 or numChars <=
                 // 0. Keeping firstChar + numChars below 65536 limits the last code to 0xFFFE,
                 // which the char loops rely on to stop.
-                if (firstChar < 0 || firstChar + numChars >= 65536 || numChars <= 0 || firstChar >= 65535)
+                if (firstChar < 0 || (long)firstChar + numChars >= 65536 || numChars <= 0 || firstChar >= 65535)
                 {
                     throw new ArgumentException("Invalid character range: " + Convert.ToString(firstChar) + " - " + Convert.ToString(firstChar - 1 + numChars));
                 }
