@@ -56,6 +56,13 @@ namespace Tests
                 key.SetValue("InstallPath", registered);
             }
 
+            // Installs without InstallPath or without the device list are passed over.
+            Registry.CurrentUser.CreateSubKey(InstallKey + "-no-path").Dispose();
+            using (RegistryKey key = Registry.CurrentUser.CreateSubKey(InstallKey + "-no-devices"))
+            {
+                key.SetValue("InstallPath", this.Folder);
+            }
+
             try
             {
                 this.ClickFlash();
@@ -73,6 +80,8 @@ namespace Tests
             finally
             {
                 Registry.CurrentUser.DeleteSubKeyTree(InstallKey);
+                Registry.CurrentUser.DeleteSubKeyTree(InstallKey + "-no-path");
+                Registry.CurrentUser.DeleteSubKeyTree(InstallKey + "-no-devices");
             }
         }
 
@@ -102,12 +111,15 @@ namespace Tests
         }
 
         /// <summary>
-        /// Types the folder into the path box; the check runs on the next key.
+        /// Types the folder into the path box, its last character as a key: the box takes the
+        /// character after KeyPress and before KeyUp.
         /// </summary>
         private void TypePath(string folder)
         {
+            this.PathBox.Text = folder.Substring(0, folder.Length - 1);
+            Ui.Raise(this.PathBox, "OnKeyPress", new KeyPressEventArgs(folder[folder.Length - 1]));
             this.PathBox.Text = folder;
-            Ui.Raise(this.PathBox, "OnKeyPress", new KeyPressEventArgs('\r'));
+            Ui.Raise(this.PathBox, "OnKeyUp", new KeyEventArgs(Keys.None));
         }
 
         private void AssertExportDoesNotFlash(string jlink, string name)

@@ -28,8 +28,8 @@ namespace Tests
             Assert.Equal(new[] { font, "0x000034" }, new[] { this.List.Items[0].SubItems[1].Text, this.List.Items[0].SubItems[2].Text });
             Assert.Equal("0x000018", this.List.Items[1].SubItems[2].Text);
 
-            // 0x34, 0x18 and 3 bytes, each rounded up to 16: 0x40 + 0x20 + 0x10.
-            Assert.Equal("0x00000070", this.TotalSize);
+            // 0x34 and 0x18, each rounded up to 16: 0x40 + 0x20; the text file is not exported.
+            Assert.Equal("0x00000060", this.TotalSize);
         }
 
         [Fact]
@@ -58,7 +58,13 @@ namespace Tests
             File.WriteAllText(text, "abc");
             this.Add(first, second, image, text);
 
-            string path = this.Export("flash");
+            string path;
+            using (File.OpenRead(image))
+            {
+                // Open for reading elsewhere too.
+                path = this.Export("flash");
+            }
+
             byte[] bin = File.ReadAllBytes(path + ".bin");
             string header = File.ReadAllText(path + ".h");
 

@@ -187,7 +187,7 @@ namespace VELRENIASerFlashImg
             this.tbPath.Size = new System.Drawing.Size(262, 20);
             this.tbPath.TabIndex = 8;
             this.tbPath.Text = "path to JLink.exe";
-            this.tbPath.KeyPress += new System.Windows.Forms.KeyPressEventHandler(this.tbPath_KeyPress);
+            this.tbPath.KeyUp += new System.Windows.Forms.KeyEventHandler(this.tbPath_KeyUp);
             // 
             // btnSearch
             // 

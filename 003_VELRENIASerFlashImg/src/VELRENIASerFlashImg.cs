@@ -6,6 +6,7 @@ namespace VELRENIASerFlashImg
     using System.Drawing;
     using System.Windows.Forms;
     using System.Globalization;
+    using System.Linq;
     using Microsoft.Win32;
 
     public partial class VELRENIASerFlashImg : Form
@@ -141,7 +142,7 @@ namespace VELRENIASerFlashImg
                         {
                             if (File.Exists(item.SubItems[1].Text))
                             {
-                                using (BinaryReader FontReader = new BinaryReader(File.Open(item.SubItems[1].Text, FileMode.Open)))
+                                using (BinaryReader FontReader = new BinaryReader(File.OpenRead(item.SubItems[1].Text)))
                                 {
                                     // The size comes from the list's size column, which is the
                                     // file length recorded when the file was added.
@@ -242,7 +243,7 @@ namespace VELRENIASerFlashImg
                         {
                             if (File.Exists(item.SubItems[1].Text))
                             {
-                                using (BinaryReader ImageReader = new BinaryReader(File.Open(item.SubItems[1].Text, FileMode.Open)))
+                                using (BinaryReader ImageReader = new BinaryReader(File.OpenRead(item.SubItems[1].Text)))
                                 {
                                     toWrite = (UInt32)InputRangeToInt(item.SubItems[2].Text);
                                     if (((byteCount + toWrite) >= 0x100000) || (dataAddr >= 0x140000))
@@ -403,14 +404,21 @@ namespace VELRENIASerFlashImg
                     start.Arguments = "-device S1C31D01_N25Q128 -if SWD -speed 50000 -CommanderScript \"" + scriptFileFullName + "\" -SettingsFile \"" + settingsFileFullName + "\"";
                     // Waiting for J-Link to exit keeps the script and settings files in place
                     // until it has read them. The UI thread blocks meanwhile.
-                    Process.Start(start).WaitForExit();
+                    using (Process jLink = Process.Start(start))
+                    {
+                        jLink.WaitForExit();
+                    }
 
                     // Removes the folder together with the script and settings files just written.
                     Directory.Delete(completePath, true);
                 }
-            }
 
-            lblStatus.Text = "Done";
+                lblStatus.Text = "Done";
+            }
+            else
+            {
+                lblStatus.Text = null;
+            }
         }
 
         private void listView1_KeyDown(object sender, KeyEventArgs e)
@@ -440,7 +448,8 @@ namespace VELRENIASerFlashImg
 
             lblStatus.Text = null;
 
-            foreach (ListViewItem item in listView1.Items)
+            // Fonts, then images, as the export writes them; "Wrong type" files are not exported.
+            foreach (ListViewItem item in listView1.Groups[0].Items.Cast<ListViewItem>().Concat(listView1.Groups[1].Items.Cast<ListViewItem>()))
             {
                 if ((groupSize[groupIndex] + InputRangeToInt(item.SubItems[2].Text)) >= 0x100000)
                 {
@@ -567,7 +576,18 @@ namespace VELRENIASerFlashImg
                 {
                     foreach (string name in key.GetSubKeyNames())
                     {
-                        jLinkPath = key.OpenSubKey(name).GetValue(@"InstallPath").ToString();
+                        // An install without InstallPath or without the device list is passed
+                        // over, so the others are still searched.
+                        using (RegistryKey install = key.OpenSubKey(name))
+                        {
+                            string installPath = install.GetValue(@"InstallPath")?.ToString();
+                            if (installPath == null || !File.Exists(installPath + @"\" + "JLinkDevices.xml"))
+                            {
+                                continue;
+                            }
+
+                            jLinkPath = installPath;
+                        }
                         if (jLinkPath != null)
                         {
                             using (StreamReader rdr = new StreamReader(jLinkPath + @"\" + "JLinkDevices.xml"))
@@ -651,10 +671,10 @@ namespace VELRENIASerFlashImg
         }
 
         /// <summary>
-        /// KeyPress is raised before the typed character reaches the box, so the check sees the
-        /// text without the new key.
+        /// KeyUp is raised after the typed character has reached the box, so the check sees the
+        /// text with the new key.
         /// </summary>
-        private void tbPath_KeyPress(object sender, KeyPressEventArgs e)
+        private void tbPath_KeyUp(object sender, KeyEventArgs e)
         {
             jLinkPath_check(tbPath.Text);
         }
