@@ -307,8 +307,7 @@ namespace Mivolix
 		        if ( PixelWriteLineCounter == width && PixelWriteCounter != 0 )
 		        {
 			        PixelWriteLineCounter = 0;
-			        // At index 0 the index is not advanced.
-			        PixelWriteIndexCounter = PixelWriteIndexCounter == 0 ? 0 : PixelWriteIndexCounter + 1;
+			        PixelWriteIndexCounter++;
 			        PixelWriteCounter = 0;
 		        }
 
@@ -332,7 +331,7 @@ namespace Mivolix
 		        if ( PixelWriteLineCounter == width && PixelWriteCounter != 0 )
 		        {
 			        PixelWriteLineCounter = 0;
-			        PixelWriteIndexCounter = PixelWriteIndexCounter == 0 ? 0 : PixelWriteIndexCounter + 1;
+			        PixelWriteIndexCounter++;
 			        PixelWriteCounter = 0;
 		        }
 
@@ -363,7 +362,7 @@ namespace Mivolix
 		        if ( PixelWriteLineCounter == width && PixelWriteCounter != 0 )
 		        {
 			        PixelWriteLineCounter = 0;
-			        PixelWriteIndexCounter = PixelWriteIndexCounter == 0 ? 0 : PixelWriteIndexCounter + 1;
+			        PixelWriteIndexCounter++;
 			        PixelWriteCounter = 0;
 		        }
 
@@ -382,7 +381,7 @@ namespace Mivolix
 		        if ( PixelWriteLineCounter == width && PixelWriteCounter != 0 )
 		        {
 			        PixelWriteLineCounter = 0;
-			        PixelWriteIndexCounter = PixelWriteIndexCounter == 0 ? 0 : PixelWriteIndexCounter + 1;
+			        PixelWriteIndexCounter++;
 			        PixelWriteCounter = 0;
 		        }
 
@@ -407,7 +406,7 @@ namespace Mivolix
 		        if ( PixelWriteLineCounter == width && PixelWriteCounter != 0 )
 		        {
 			        PixelWriteLineCounter = 0;
-			        PixelWriteIndexCounter = PixelWriteIndexCounter == 0 ? 0 : PixelWriteIndexCounter + 1;
+			        PixelWriteIndexCounter++;
 			        PixelWriteCounter = 0;
 		        }
 
@@ -458,6 +457,7 @@ namespace Mivolix
                 PngBitmapEncoder encoder = new PngBitmapEncoder();
                 encoder.Frames.Add(BitmapFrame.Create(wbm));
                 encoder.Save(stream);
+                stream.Position = 0;
 
                 bmp.BeginInit();
                 bmp.CacheOption = BitmapCacheOption.OnLoad;
@@ -562,9 +562,9 @@ namespace Mivolix
                         _pixel pixel_right, pixel_crosright, pixel_bottom, pixel_crosleft;
 
 				        if ( Format != 0 && Format != 1 ){
-					        // Grey uses the weights 0.299, 0.587 and 0.144. Alpha is left as it
+					        // Grey uses the weights 0.299, 0.587 and 0.114. Alpha is left as it
 					        // is, but it is still masked below.
-					        uint tmpgray = System.Convert.ToUInt32(newPixel.R * 0.299 + newPixel.G * 0.587 + newPixel.B * 0.144);
+					        uint tmpgray = System.Convert.ToUInt32(newPixel.R * 0.299 + newPixel.G * 0.587 + newPixel.B * 0.114);
 					        newPixel.R = tmpgray;
 					        newPixel.G = tmpgray;
 					        newPixel.B = tmpgray;
@@ -618,7 +618,7 @@ namespace Mivolix
 				        // quantized now, once its last share of error has arrived.
 				        if ( j == (w -   2) ){
 					        if ( Format != 0 && Format != 1 ){
-                                uint tmpgray = System.Convert.ToUInt32(pixel_right.R * 0.299 + pixel_right.G * 0.587 + pixel_right.B * 0.144);
+                                uint tmpgray = System.Convert.ToUInt32(pixel_right.R * 0.299 + pixel_right.G * 0.587 + pixel_right.B * 0.114);
 						        pixel_right.R = tmpgray;
 						        pixel_right.G = tmpgray;
 						        pixel_right.B = tmpgray;
@@ -634,15 +634,15 @@ namespace Mivolix
 				        if ( i == ( h-2 ) ){
 					        if ( Format != 0 && Format != 1 ){
 						        //Pseudo Grayscale
-						        uint tmpgray = System.Convert.ToUInt32(pixel_crosright.R * 0.299 + pixel_crosright.G * 0.587 + pixel_crosright.B * 0.144);
+						        uint tmpgray = System.Convert.ToUInt32(pixel_crosright.R * 0.299 + pixel_crosright.G * 0.587 + pixel_crosright.B * 0.114);
 						        pixel_crosright.R = tmpgray;
 						        pixel_crosright.G = tmpgray;
 						        pixel_crosright.B = tmpgray;
-						        tmpgray = System.Convert.ToUInt32(pixel_bottom.R * 0.299 + pixel_bottom.G * 0.587 + pixel_bottom.B * 0.144);
+						        tmpgray = System.Convert.ToUInt32(pixel_bottom.R * 0.299 + pixel_bottom.G * 0.587 + pixel_bottom.B * 0.114);
 						        pixel_bottom.R = tmpgray;
 						        pixel_bottom.G = tmpgray;
 						        pixel_bottom.B = tmpgray;
-						        tmpgray = System.Convert.ToUInt32(pixel_crosleft.R * 0.299 + pixel_crosleft.G * 0.587 + pixel_crosleft.B * 0.144);
+						        tmpgray = System.Convert.ToUInt32(pixel_crosleft.R * 0.299 + pixel_crosleft.G * 0.587 + pixel_crosleft.B * 0.114);
 						        pixel_crosleft.R = tmpgray;
 						        pixel_crosleft.G = tmpgray;
 						        pixel_crosleft.B = tmpgray;
@@ -665,7 +665,9 @@ namespace Mivolix
 				        // edge quantization are done. Each later pixel then reads these updated
 				        // values.
 				        rtdata[j + 1 + i * w] = pixel_right.getARGB();
-				        rtdata[j - 1 + (i + 1) * w] = pixel_crosright.getARGB();
+				        // In the first column there is no pixel below-left; j - 1 would wrap to the
+				        // end of the row above, so that share of the error is dropped.
+				        if ( j > 0 ) rtdata[j - 1 + (i + 1) * w] = pixel_crosright.getARGB();
 				        rtdata[j + (i + 1) * w] = pixel_bottom.getARGB();
 				        rtdata[j + 1 + (i + 1) * w] = pixel_crosleft.getARGB();
 			        }
@@ -683,7 +685,7 @@ namespace Mivolix
 
                         if (Format != 0 && Format != 1)
                         {
-                            uint tmpgray = System.Convert.ToUInt32(newPixel.R * 0.299 + newPixel.G * 0.587 + newPixel.B * 0.144);
+                            uint tmpgray = System.Convert.ToUInt32(newPixel.R * 0.299 + newPixel.G * 0.587 + newPixel.B * 0.114);
                             newPixel.R = tmpgray;
                             newPixel.G = tmpgray;
                             newPixel.B = tmpgray;
@@ -772,11 +774,11 @@ namespace Mivolix
 					        pixel_right_2.A &= mask;
 					        if ( Format != 0 && Format != 1 ){
 						        //Pseudo Grayscale
-						        uint tmpgray = System.Convert.ToUInt32(pixel_right_1.R * 0.299 + pixel_right_1.G * 0.587 + pixel_right_1.B * 0.144);
+						        uint tmpgray = System.Convert.ToUInt32(pixel_right_1.R * 0.299 + pixel_right_1.G * 0.587 + pixel_right_1.B * 0.114);
 						        pixel_right_1.R = tmpgray;
 						        pixel_right_1.G = tmpgray;
 						        pixel_right_1.B = tmpgray;
-						        tmpgray = System.Convert.ToUInt32(pixel_right_2.R * 0.299 + pixel_right_2.G * 0.587 + pixel_right_2.B * 0.144);
+						        tmpgray = System.Convert.ToUInt32(pixel_right_2.R * 0.299 + pixel_right_2.G * 0.587 + pixel_right_2.B * 0.114);
 						        pixel_right_2.R = tmpgray;
 						        pixel_right_2.G = tmpgray;
 						        pixel_right_2.B = tmpgray;
@@ -796,43 +798,43 @@ namespace Mivolix
 				        // targets are quantized.
 				        if ( i == (h-3) ){
 					        if ( Format != 0 && Format != 1 ){
-						        uint tmpgray = System.Convert.ToUInt32(pixel_crosright_1.R * 0.299 + pixel_crosright_1.G * 0.587 + pixel_crosright_1.B * 0.144);
+						        uint tmpgray = System.Convert.ToUInt32(pixel_crosright_1.R * 0.299 + pixel_crosright_1.G * 0.587 + pixel_crosright_1.B * 0.114);
 						        pixel_crosright_1.R = tmpgray;
 						        pixel_crosright_1.G = tmpgray;
 						        pixel_crosright_1.B = tmpgray;
-						        tmpgray = System.Convert.ToUInt32(pixel_crosright_s1.R * 0.299 + pixel_crosright_s1.G * 0.587 + pixel_crosright_s1.B * 0.144);
+						        tmpgray = System.Convert.ToUInt32(pixel_crosright_s1.R * 0.299 + pixel_crosright_s1.G * 0.587 + pixel_crosright_s1.B * 0.114);
 						        pixel_crosright_s1.R = tmpgray;
 						        pixel_crosright_s1.G = tmpgray;
 						        pixel_crosright_s1.B = tmpgray;
-						        tmpgray = System.Convert.ToUInt32(pixel_crosright_2.R * 0.299 + pixel_crosright_2.G * 0.587 + pixel_crosright_2.B * 0.144);
+						        tmpgray = System.Convert.ToUInt32(pixel_crosright_2.R * 0.299 + pixel_crosright_2.G * 0.587 + pixel_crosright_2.B * 0.114);
 						        pixel_crosright_2.R = tmpgray;
 						        pixel_crosright_2.G = tmpgray;
 						        pixel_crosright_2.B = tmpgray;
-						        tmpgray = System.Convert.ToUInt32(pixel_crosright_s2.R * 0.299 + pixel_crosright_s2.G * 0.587 + pixel_crosright_s2.B * 0.144);
+						        tmpgray = System.Convert.ToUInt32(pixel_crosright_s2.R * 0.299 + pixel_crosright_s2.G * 0.587 + pixel_crosright_s2.B * 0.114);
 						        pixel_crosright_s2.R = tmpgray;
 						        pixel_crosright_s2.G = tmpgray;
 						        pixel_crosright_s2.B = tmpgray;
-						        tmpgray = System.Convert.ToUInt32(pixel_bottom.R * 0.299 + pixel_bottom.G * 0.587 + pixel_bottom.B * 0.144);
+						        tmpgray = System.Convert.ToUInt32(pixel_bottom.R * 0.299 + pixel_bottom.G * 0.587 + pixel_bottom.B * 0.114);
 						        pixel_bottom.R = tmpgray;
 						        pixel_bottom.G = tmpgray;
 						        pixel_bottom.B = tmpgray;
-						        tmpgray = System.Convert.ToUInt32(pixel_bottom_s.R * 0.299 + pixel_bottom_s.G * 0.587 + pixel_bottom_s.B * 0.144);
+						        tmpgray = System.Convert.ToUInt32(pixel_bottom_s.R * 0.299 + pixel_bottom_s.G * 0.587 + pixel_bottom_s.B * 0.114);
 						        pixel_bottom_s.R = tmpgray;
 						        pixel_bottom_s.G = tmpgray;
 						        pixel_bottom_s.B = tmpgray;
-						        tmpgray = System.Convert.ToUInt32(pixel_crosleft_1.R * 0.299 + pixel_crosleft_1.G * 0.587 + pixel_crosleft_1.B * 0.144);
+						        tmpgray = System.Convert.ToUInt32(pixel_crosleft_1.R * 0.299 + pixel_crosleft_1.G * 0.587 + pixel_crosleft_1.B * 0.114);
 						        pixel_crosleft_1.R = tmpgray;
 						        pixel_crosleft_1.G = tmpgray;
 						        pixel_crosleft_1.B = tmpgray;
-						        tmpgray = System.Convert.ToUInt32(pixel_crosleft_s1.R * 0.299 + pixel_crosleft_s1.G * 0.587 + pixel_crosleft_s1.B * 0.144);
+						        tmpgray = System.Convert.ToUInt32(pixel_crosleft_s1.R * 0.299 + pixel_crosleft_s1.G * 0.587 + pixel_crosleft_s1.B * 0.114);
 						        pixel_crosleft_s1.R = tmpgray;
 						        pixel_crosleft_s1.G = tmpgray;
 						        pixel_crosleft_s1.B = tmpgray;
-						        tmpgray = System.Convert.ToUInt32(pixel_crosleft_2.R * 0.299 + pixel_crosleft_2.G * 0.587 + pixel_crosleft_2.B * 0.144);
+						        tmpgray = System.Convert.ToUInt32(pixel_crosleft_2.R * 0.299 + pixel_crosleft_2.G * 0.587 + pixel_crosleft_2.B * 0.114);
 						        pixel_crosleft_2.R = tmpgray;
 						        pixel_crosleft_2.G = tmpgray;
 						        pixel_crosleft_2.B = tmpgray;
-						        tmpgray = System.Convert.ToUInt32(pixel_crosleft_s2.R * 0.299 + pixel_crosleft_s2.G * 0.587 + pixel_crosleft_s2.B * 0.144);
+						        tmpgray = System.Convert.ToUInt32(pixel_crosleft_s2.R * 0.299 + pixel_crosleft_s2.G * 0.587 + pixel_crosleft_s2.B * 0.114);
 						        pixel_crosleft_s2.R = tmpgray;
 						        pixel_crosleft_s2.G = tmpgray;
 						        pixel_crosleft_s2.B = tmpgray;
@@ -881,13 +883,13 @@ namespace Mivolix
 				        }
 				        rtdata[j + 1 + i * w] = pixel_right_1.getARGB();
 				        rtdata[j + 2 + i * w] = pixel_right_2.getARGB();
-				        rtdata[j - 2 + (i + 1) * w] = pixel_crosright_2.getARGB();
-				        rtdata[j - 1 + (i + 1) * w] = pixel_crosright_1.getARGB();
+				        if ( j > 1 ) rtdata[j - 2 + (i + 1) * w] = pixel_crosright_2.getARGB();
+				        if ( j > 0 ) rtdata[j - 1 + (i + 1) * w] = pixel_crosright_1.getARGB();
 				        rtdata[j + (i + 1) * w] = pixel_bottom.getARGB();
 				        rtdata[j + 1 + (i + 1) * w] = pixel_crosleft_1.getARGB();
 				        rtdata[j + 2 + (i + 1) * w] = pixel_crosleft_2.getARGB();
-				        rtdata[j - 2 + (i + 2) * w] = pixel_crosright_s2.getARGB();
-				        rtdata[j - 1 + (i + 2) * w] = pixel_crosright_s1.getARGB();
+				        if ( j > 1 ) rtdata[j - 2 + (i + 2) * w] = pixel_crosright_s2.getARGB();
+				        if ( j > 0 ) rtdata[j - 1 + (i + 2) * w] = pixel_crosright_s1.getARGB();
 				        rtdata[j + (i + 2) * w] = pixel_bottom_s.getARGB();
 				        rtdata[j + 1 + (i + 2) * w] = pixel_crosleft_s1.getARGB();
 				        rtdata[j + 2 + (i + 2) * w] = pixel_crosleft_s2.getARGB();
@@ -905,7 +907,7 @@ namespace Mivolix
 
                         if (Format != 0 && Format != 1)
                         {
-                            uint tmpgray = System.Convert.ToUInt32(newPixel.R * 0.299 + newPixel.G * 0.587 + newPixel.B * 0.144);
+                            uint tmpgray = System.Convert.ToUInt32(newPixel.R * 0.299 + newPixel.G * 0.587 + newPixel.B * 0.114);
                             newPixel.R = tmpgray;
                             newPixel.G = tmpgray;
                             newPixel.B = tmpgray;
@@ -967,11 +969,11 @@ namespace Mivolix
 				        if ( j == (w-3) ){
 					        if ( Format != 0 && Format != 1 ){
 						        //Pseudo Grayscale
-						        uint tmpgray = System.Convert.ToUInt32(pixel_right_1.R * 0.299 + pixel_right_1.G * 0.587 + pixel_right_1.B * 0.144);
+						        uint tmpgray = System.Convert.ToUInt32(pixel_right_1.R * 0.299 + pixel_right_1.G * 0.587 + pixel_right_1.B * 0.114);
 						        pixel_right_1.R = tmpgray;
 						        pixel_right_1.G = tmpgray;
 						        pixel_right_1.B = tmpgray;
-						        tmpgray = System.Convert.ToUInt32(pixel_right_2.R * 0.299 + pixel_right_2.G * 0.587 + pixel_right_2.B * 0.144);
+						        tmpgray = System.Convert.ToUInt32(pixel_right_2.R * 0.299 + pixel_right_2.G * 0.587 + pixel_right_2.B * 0.114);
 						        pixel_right_2.R = tmpgray;
 						        pixel_right_2.G = tmpgray;
 						        pixel_right_2.B = tmpgray;
@@ -991,23 +993,23 @@ namespace Mivolix
 				        if ( i == (h-2) ){
 					        if ( Format != 0 && Format != 1 ){
 						        uint tmpgray;
-						        tmpgray = System.Convert.ToUInt32(pixel_crosright_2.R * 0.299 + pixel_crosright_2.G * 0.587 + pixel_crosright_2.B * 0.144)&mask;
+						        tmpgray = System.Convert.ToUInt32(pixel_crosright_2.R * 0.299 + pixel_crosright_2.G * 0.587 + pixel_crosright_2.B * 0.114)&mask;
 						        pixel_crosright_2.R = tmpgray;
 						        pixel_crosright_2.G = tmpgray;
 						        pixel_crosright_2.B = tmpgray;
-						        tmpgray = System.Convert.ToUInt32(pixel_crosright_1.R * 0.299 + pixel_crosright_1.G * 0.587 + pixel_crosright_1.B * 0.144)&mask;
+						        tmpgray = System.Convert.ToUInt32(pixel_crosright_1.R * 0.299 + pixel_crosright_1.G * 0.587 + pixel_crosright_1.B * 0.114)&mask;
 						        pixel_crosright_1.R = tmpgray;
 						        pixel_crosright_1.G = tmpgray;
 						        pixel_crosright_1.B = tmpgray;
-						        tmpgray = System.Convert.ToUInt32(pixel_bottom.R * 0.299 + pixel_bottom.G * 0.587 + pixel_bottom.B * 0.144)&mask;
+						        tmpgray = System.Convert.ToUInt32(pixel_bottom.R * 0.299 + pixel_bottom.G * 0.587 + pixel_bottom.B * 0.114)&mask;
 						        pixel_bottom.R = tmpgray;
 						        pixel_bottom.G = tmpgray;
 						        pixel_bottom.B = tmpgray;
-						        tmpgray = System.Convert.ToUInt32(pixel_crosleft_1.R * 0.299 + pixel_crosleft_1.G * 0.587 + pixel_crosleft_1.B * 0.144)&mask;
+						        tmpgray = System.Convert.ToUInt32(pixel_crosleft_1.R * 0.299 + pixel_crosleft_1.G * 0.587 + pixel_crosleft_1.B * 0.114)&mask;
 						        pixel_crosleft_1.R = tmpgray;
 						        pixel_crosleft_1.G = tmpgray;
 						        pixel_crosleft_1.B = tmpgray;
-						        tmpgray = System.Convert.ToUInt32(pixel_crosleft_2.R * 0.299 + pixel_crosleft_2.G * 0.587 + pixel_crosleft_2.B * 0.144)&mask;
+						        tmpgray = System.Convert.ToUInt32(pixel_crosleft_2.R * 0.299 + pixel_crosleft_2.G * 0.587 + pixel_crosleft_2.B * 0.114)&mask;
 						        pixel_crosleft_2.R = tmpgray;
 						        pixel_crosleft_2.G = tmpgray;
 						        pixel_crosleft_2.B = tmpgray;
@@ -1036,8 +1038,8 @@ namespace Mivolix
 				        }
 				        rtdata[j + 1 + i * w] = pixel_right_1.getARGB();
 				        rtdata[j + 2 + i * w] = pixel_right_2.getARGB();
-				        rtdata[j - 2 + (i + 1) * w] = pixel_crosright_2.getARGB();
-				        rtdata[j - 1 + (i + 1) * w] = pixel_crosright_1.getARGB();
+				        if ( j > 1 ) rtdata[j - 2 + (i + 1) * w] = pixel_crosright_2.getARGB();
+				        if ( j > 0 ) rtdata[j - 1 + (i + 1) * w] = pixel_crosright_1.getARGB();
 				        rtdata[j + (i + 1) * w] = pixel_bottom.getARGB();
 				        rtdata[j + 1 + (i + 1) * w] = pixel_crosleft_1.getARGB();
 				        rtdata[j + 2 + (i + 1) * w] = pixel_crosleft_2.getARGB();
@@ -1052,7 +1054,7 @@ namespace Mivolix
                         _pixel pixel = new _pixel(rtdata[j+i*w]);
 				        if ( Format != 0 && Format != 1 ){
 					        //Pseudo Grayscale
-					        uint tmpgray = System.Convert.ToUInt32(pixel.R * 0.299 + pixel.G * 0.587 + pixel.B * 0.144);
+					        uint tmpgray = System.Convert.ToUInt32(pixel.R * 0.299 + pixel.G * 0.587 + pixel.B * 0.114);
 					        pixel.R = tmpgray;
 					        pixel.G = tmpgray;
 					        pixel.B = tmpgray;

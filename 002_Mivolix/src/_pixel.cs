@@ -2,7 +2,7 @@ namespace Mivolix
 {
     /// <summary>
     /// One Pbgra32 pixel, read as the word 0xAARRGGBB and split into its four 8-bit channels.
-    /// A channel set above 255 (error diffusion, grey weights summing past 1) is held at 255.
+    /// A channel set above 255 (error diffusion) is held at 255.
     /// </summary>
     class _pixel
     {
