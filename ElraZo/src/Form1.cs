@@ -81,7 +81,7 @@ namespace ElraZo
 
             // This must run after InitializeComponent, because it reads the default font name,
             // size and range from the controls to build the first font and preview.
-            this.SettingsChaged();
+            this.SettingsChanged();
         }
 
             /// <summary>
@@ -175,9 +175,9 @@ namespace ElraZo
         private CheckBox chckBoxMono;
 
         /// <summary>
-        /// The condition, true when the current settings are valid.
+        /// True when the current settings are valid.
         /// </summary>
-        private bool condition = true;
+        private bool settingsValid = true;
 
         /// <summary>
         /// On export click.
@@ -191,12 +191,12 @@ namespace ElraZo
         private void btnExport_Click(object sender, EventArgs e)
         {
             // Settings are rebuilt here so that a size or range typed without pressing Enter is
-            // still used. condition is false after a failed rebuild, and then nothing is exported.
-            this.SettingsChaged();
+            // still used. settingsValid is false after a failed rebuild, and then nothing is exported.
+            this.SettingsChanged();
 
             // Without valid settings, globalFont and the range could be stale, so export stops
             // here.
-            if (this.condition)
+            if (this.settingsValid)
             {
                 // First set the name.
                 if (this.cmbBoxOutputFormat.Text == "1-Bit Bitmap")
@@ -236,7 +236,7 @@ namespace ElraZo
 
                     // Antialiasing, monospace and output format have no change handlers; they are
                     // read straight from their controls at export time.
-                    this.isFixedWidthVar = this.chckBoxMono.Checked == true;
+                    this.isFixedWidthVar = this.chckBoxMono.Checked;
 
                     // FilterIndex is 1-based and follows the order of saveFileDialog1.Filter: 1 is
                     // the C header, 2 is the .mdcfont binary. Reordering the filter string means
@@ -320,12 +320,12 @@ namespace ElraZo
                             {
                                 binOut.Write((ushort)bitmaps[i].Width); // char width
                                 binOut.Write((ushort)0);          // flag
-                                binOut.Write((uint)charDataOffset);   //char data offset
+                                binOut.Write(charDataOffset);   //char data offset
                                 // Each row is padded to whole bytes, so a glyph uses ceil(width /
                                 // 8) * height bytes. For example, width 11 and height 13 gives 2 *
                                 // 13 = 26 bytes. The stored offset is relative to the start of
                                 // pixel data, not to the start of the file.
-                                charDataSize = (UInt32)Math.Ceiling((float)((float)bitmaps[i].Width / 8));
+                                charDataSize = (UInt32)Math.Ceiling((float)bitmaps[i].Width / 8);
                                 charDataOffset += charDataSize * (UInt32)bitmaps[i].Height;
                             }
 
@@ -402,11 +402,11 @@ namespace ElraZo
                             {
                                 binOut.Write((ushort)bitmaps[i].Width); // char width
                                 binOut.Write((ushort)0);          // flag
-                                binOut.Write((uint)charDataOffset);   //char data offset
+                                binOut.Write(charDataOffset);   //char data offset
                                 // At two bits per pixel a byte holds four pixels, so a row takes
                                 // ceil(width / 4) bytes. For example, width 11 gives 3 bytes per
                                 // row.
-                                charDataSize = (UInt32)Math.Ceiling((float)((float)bitmaps[i].Width / 4));
+                                charDataSize = (UInt32)Math.Ceiling((float)bitmaps[i].Width / 4);
                                 charDataOffset += charDataSize * (UInt32)bitmaps[i].Height;
                             }
 
@@ -506,7 +506,7 @@ namespace ElraZo
         {
             // i must be in 0–7. For a set bit above 7 the result exceeds 255 and Convert.ToByte
             // throws OverflowException.
-            return Convert.ToByte(Convert.ToInt32(b) & ~(1 << i));
+            return Convert.ToByte(b & ~(1 << i));
         }
 
         /// <summary>
@@ -519,7 +519,7 @@ namespace ElraZo
         {
             // With b a byte and i in 0–7 the result is at most 255, so the conversion cannot
             // overflow.
-            return Convert.ToByte(Convert.ToInt32(b) | (1 << i));
+            return Convert.ToByte(b | (1 << i));
         }
 
         /// <summary>
@@ -593,7 +593,7 @@ namespace ElraZo
 
                                 // The offsets here must equal those in the binary format:
                                 // ceil(width / 8) bytes per row, times the height.
-                                tempTableOut = (int)Math.Ceiling((float)((float)bitmaps[i].Width / 8));
+                                tempTableOut = (int)Math.Ceiling((float)bitmaps[i].Width / 8);
                                 tempMaxOffset += tempTableOut * bitmaps[i].Height;
                             }
 
@@ -615,7 +615,7 @@ namespace ElraZo
                             tempTableOut = 0;
 
                             bool[] bwData = new bool[8];
-                            // The buffer is reused for every byte. FormatSharpBW overwrites all
+                            // The buffer is reused for every byte. FormatHexByte overwrites all
                             // four slots each time.
                             char[] formattedOut = new char[4] { '0', 'x', '0', '0', };
                             UInt32 preBitStat = 0;
@@ -670,7 +670,7 @@ namespace ElraZo
                                         else
                                         {
                                             // Writes hex cell in .h
-                                            this.FormatSharpBW(bwData, formattedOut);
+                                            this.FormatHexByte(bwData, formattedOut);
 
                                             // The separator goes before each value, never after
                                             // it. Each row ends with a "//" comment that runs to
@@ -708,7 +708,7 @@ namespace ElraZo
                                         if (x == bitmaps[i].Width - 1 && preBitStat != 0)
                                         {
                                             // Writes hex cell in .h
-                                            this.FormatSharpBW(bwData, formattedOut);
+                                            this.FormatHexByte(bwData, formattedOut);
                                             if (firstTimeOut)
                                             {
                                                 firstTimeOut = false;
@@ -734,10 +734,8 @@ namespace ElraZo
                                     }
 
                                     // String of the pixel representation, written as a comment next to the row.
-                                    string tempPixelOutString = new string(tempPixelOut);
-
                                     // Writes line in .h
-                                    streamOut.Write(" //  {0}", tempPixelOutString);
+                                    streamOut.Write(" //  {0}", new string(tempPixelOut));
                                     // The row comment shows the pixels as '#' for on and '-' for
                                     // off, so the glyph can be read in the header.
                                     streamOut.Write("\n  ");
@@ -793,7 +791,7 @@ namespace ElraZo
                                 streamOut.Write(", ");
                                 streamOut.Write(tempMaxOffset.ToString("X").PadLeft(9, '0').Insert(1, "x"));
                                 // Four pixels per byte, as in the binary 2-bit format.
-                                tempTableOut = (int)Math.Ceiling((float)((float)bitmaps[i].Width / 4));
+                                tempTableOut = (int)Math.Ceiling((float)bitmaps[i].Width / 4);
                                 tempMaxOffset += tempTableOut * bitmaps[i].Height;
                             }
 
@@ -883,7 +881,7 @@ namespace ElraZo
                                         else
                                         {
                                             // Writes hex cell in .h
-                                            this.FormatSharpBW(bwData, formattedOut);
+                                            this.FormatHexByte(bwData, formattedOut);
 
                                             if (firstTimeOut)
                                             {
@@ -912,7 +910,7 @@ namespace ElraZo
                                         if (x == bitmaps[i].Width - 1 && preBitStat != 0)
                                         {
                                             // Writes hex cell in .h
-                                            this.FormatSharpBW(bwData, formattedOut);
+                                            this.FormatHexByte(bwData, formattedOut);
                                             if (firstTimeOut)
                                             {
                                                 firstTimeOut = false;
@@ -938,10 +936,8 @@ namespace ElraZo
                                     }
 
                                     // String of the pixel representation, written as a comment next to the row.
-                                    string tempPixelOutString = new string(tempPixelOut);
-
                                     // Writes line in .h
-                                    streamOut.Write(" //  {0}", tempPixelOutString);
+                                    streamOut.Write(" //  {0}", new string(tempPixelOut));
                                     streamOut.Write("\n  ");
                                 }
                             }
@@ -982,11 +978,11 @@ namespace ElraZo
         }
 
         /// <summary>
-        /// Formats as sharp only groups of two representation values of the pixels.
+        /// Formats eight bits as a hex byte, "0xHH".
         /// </summary>
         /// <param name="inBuf">Bool array with 8 values, gotten from the pixels each 2 bit values.</param>
         /// <param name="outArray">Char array with 4 values, this will be used to output a hex byte in the .h file.</param>
-        private void FormatSharpBW(bool[] inBuf, char[] outArray)
+        private void FormatHexByte(bool[] inBuf, char[] outArray)
         {
             // Different Bytes
             byte outByte0 = 0;
@@ -997,45 +993,45 @@ namespace ElraZo
             {
                 // inBuf[7..4] form the high hex digit and inBuf[3..0] the low one. So inBuf[0] is
                 // bit 0, the leftmost pixel. For example, pixels 1,1,0,0,0,0,0,1 give "0x83".
-                outByte0 |= (byte)8;
+                outByte0 |= 8;
             }
 
             if (inBuf[6])
             {
-                outByte0 |= (byte)4;
+                outByte0 |= 4;
             }
 
             if (inBuf[5])
             {
-                outByte0 |= (byte)2;
+                outByte0 |= 2;
             }
 
             if (inBuf[4])
             {
-                outByte0 |= (byte)1;
+                outByte0 |= 1;
             }
 
             if (inBuf[3])
             {
-                outByte1 |= (byte)8;
+                outByte1 |= 8;
             }
 
             if (inBuf[2])
             {
-                outByte1 |= (byte)4;
+                outByte1 |= 4;
             }
 
             if (inBuf[1])
             {
-                outByte1 |= (byte)2;
+                outByte1 |= 2;
             }
 
             if (inBuf[0])
             {
-                outByte1 |= (byte)1;
+                outByte1 |= 1;
             }
 
-            // Sharp logic, if it is higher, it will add 55 instead of the 48, that means that it will jump from 9 to A, in specific obviously.
+            // Hex digit logic, if it is higher, it will add 55 instead of the 48, that means that it will jump from 9 to A, in specific obviously.
             if (outByte1 > 9)
             {
                 // Digits 10–15 are shifted to 'A'–'F' (10 + 55 = 65) and 0–9 to '0'–'9' (0 + 48 =
@@ -1079,9 +1075,9 @@ namespace ElraZo
             // Measuring only needs a Graphics object, which is why a 1x1 bitmap is enough here.
             // The measured box includes the font's line spacing, not just the ink.
             SizeF sizef = globalGraphics.MeasureString(temp, globalFont);
-            int x = (int)Math.Ceiling((float)sizef.Width);
+            int x = (int)Math.Ceiling(sizef.Width);
 
-            if (this.checkBoxItalic.Checked == true)
+            if (this.checkBoxItalic.Checked)
             {
                 // Italic glyphs get twice the measured width, leaving room for slanted strokes
                 // that extend past the measured box. The glyph is drawn a quarter in, so it stays
@@ -1090,7 +1086,7 @@ namespace ElraZo
                 x = x * 2;
             }
 
-            int y = (int)Math.Ceiling((float)sizef.Height);
+            int y = (int)Math.Ceiling(sizef.Height);
 
             // The bitmap for the char.
             Bitmap bitmap = new Bitmap(x, y, PixelFormat.Format32bppArgb);
@@ -1114,8 +1110,6 @@ namespace ElraZo
                         g.DrawString(temp, globalFont, brush, this.checkBoxItalic.Checked ? x / 4 : 0, 0, format);
                     }
                 }
-
-                g.Dispose();
             }
 
             // CutEdges takes ownership of the bitmap drawn here. Whatever it returns, the input or
@@ -1136,20 +1130,19 @@ namespace ElraZo
             int xend = bitmapInput.Width - 1;
 
             // find first non-empty column on left
-            while (xstart < xend && RowIsEmpty(bitmapInput, xstart))
+            while (xstart < xend && ColumnIsEmpty(bitmapInput, xstart))
             {
-                // RowIsEmpty tests one column x over all rows.
                 xstart++;
             }
 
             // find first non-empty column on right
-            while (xend > xstart && RowIsEmpty(bitmapInput, xend))
+            while (xend > xstart && ColumnIsEmpty(bitmapInput, xend))
             {
                 xend--;
             }
 
             // all empty?
-            if (xstart == xend && monospace == false)
+            if (xstart == xend && !monospace)
             {
                 // xstart == xend holds both when no column has ink and when ink sits in a single
                 // column. In proportional mode either case returns the untrimmed bitmap, so a
@@ -1157,7 +1150,7 @@ namespace ElraZo
                 return bitmapInput;
             }
 
-            // there could be one empty row before and after
+            // there could be one empty column before and after
             xstart = Math.Max(xstart - 1, 0);
             // One empty column is kept on each side of the ink where the bitmap has one. For
             // example, with width 20 and ink in columns 5–12, columns 4–13 are kept, giving width
@@ -1175,7 +1168,7 @@ namespace ElraZo
                 // The monospace window is centred on the whole rendered bitmap, not on the ink.
                 // For example, input width 30 and monoWidth 12 give offset ceil(18 / 2) = 9,
                 // keeping columns 9–20.
-                startOffset = (int)Math.Ceiling((float)((float)bitmapInput.Width - (float)finalWidth) / 2);
+                startOffset = (int)Math.Ceiling((float)(bitmapInput.Width - finalWidth) / 2);
             }
             else
             {
@@ -1197,7 +1190,6 @@ namespace ElraZo
                 // The source rectangle picks startOffset..startOffset + finalWidth - 1 at full
                 // height, drawn at 0,0 with no scaling.
                 g.DrawImage(bitmapInput, 0, 0, new Rectangle(startOffset, 0, finalWidth, bitmapInput.Height), GraphicsUnit.Pixel);
-                g.Dispose();
             }
 
             // The input is disposed only on this path. The early return above hands the input
@@ -1212,7 +1204,7 @@ namespace ElraZo
         /// <returns><c>true</c>, if the column is empty, <c>false</c> otherwise.</returns>
         /// <param name="input">Input.</param>
         /// <param name="x">The x coordinate.</param>
-        private static bool RowIsEmpty(Bitmap input, int x)
+        private static bool ColumnIsEmpty(Bitmap input, int x)
         {
             for (int y = 0; y < input.Height; y++)
             {
@@ -1252,14 +1244,14 @@ namespace ElraZo
         /// <summary>
         /// New stuff when there is new settings
         /// </summary>
-        private void SettingsChaged()
+        private void SettingsChanged()
         {
-            // condition is cleared first and set again only as the last step, so any throw below
+            // settingsValid is cleared first and set again only as the last step, so any throw below
             // leaves export disabled until a later rebuild succeeds.
             try
             {
                 // Could have gone with an if statement but I think this is a little more clean.
-                this.condition = false;
+                this.settingsValid = false;
 
                 // Check we have a valid font size
                 float emSize;
@@ -1349,7 +1341,7 @@ namespace ElraZo
 
 
                 // The settings are valid now.
-                this.condition = true;
+                this.settingsValid = true;
             }
             catch (Exception e)
             {
@@ -1455,7 +1447,7 @@ namespace ElraZo
         /// <param name="e">Event.</param>
         private void cmbBxFontName_SelectedIndexChanged(object sender, EventArgs e)
         {
-            this.SettingsChaged();
+            this.SettingsChanged();
         }
 
         /// <summary>
@@ -1465,7 +1457,7 @@ namespace ElraZo
         /// <param name="e">Event.</param>
         private void cmbBoxFontSize_SelectedIndexChanged(object sender, EventArgs e)
         {
-            this.SettingsChaged();
+            this.SettingsChanged();
         }
 
         /// <summary>
@@ -1475,7 +1467,7 @@ namespace ElraZo
         /// <param name="e">Event.</param>
         private void checkBoxBold_CheckedChanged(object sender, EventArgs e)
         {
-            this.SettingsChaged();
+            this.SettingsChanged();
         }
 
         /// <summary>
@@ -1485,7 +1477,7 @@ namespace ElraZo
         /// <param name="e">Event.</param>
         private void checkBoxItalic_CheckedChanged(object sender, EventArgs e)
         {
-            this.SettingsChaged();
+            this.SettingsChanged();
         }
 
         /// <summary>
@@ -1497,7 +1489,7 @@ namespace ElraZo
         {
             if (e.KeyCode == Keys.Enter)
             {
-                this.SettingsChaged();
+                this.SettingsChanged();
             }
         }
 
@@ -1510,7 +1502,7 @@ namespace ElraZo
         {
             if (e.KeyCode == Keys.Enter)
             {
-                this.SettingsChaged();
+                this.SettingsChanged();
             }
         }
 
@@ -1523,7 +1515,7 @@ namespace ElraZo
         {
             if (e.KeyCode == Keys.Enter)
             {
-                this.SettingsChaged();
+                this.SettingsChanged();
             }
         }
 
