@@ -35,7 +35,7 @@ namespace VELRENIASerFlashImg
                     FileInfo info = new FileInfo(file);
                     // The 1 MiB limit keeps every item within one bank. A path already in the list
                     // is skipped silently.
-                    if ((!isfileIncluded(file)) && info.Length < 0x100000)
+                    if ((!isFileIncluded(file)) && info.Length < 0x100000)
                     {
                         // Any file that is neither .mdcimg nor .mdcfont is shown under "Wrong
                         // type" and is never written to the image.
@@ -63,7 +63,7 @@ namespace VELRENIASerFlashImg
             }
         }
 
-        private bool isfileIncluded(string file)
+        private bool isFileIncluded(string file)
         {
             foreach (ListViewItem item in listView1.Items)
             {
@@ -110,10 +110,10 @@ namespace VELRENIASerFlashImg
                         index = fileName.Length;
                     }
                     fileName = fileName.Substring(0, index);
-                    File.Delete(fileName.Substring(0, index) + ".bin");
-                    File.Delete(fileName.Substring(0, index) + ".h");
-                    fsHfile = new FileStream(fileName.Substring(0, index) + ".h", FileMode.Create);
-                    fsBINfile = new FileStream(fileName.Substring(0, index) + ".bin", FileMode.Create);
+                    File.Delete(fileName + ".bin");
+                    File.Delete(fileName + ".h");
+                    fsHfile = new FileStream(fileName + ".h", FileMode.Create);
+                    fsBINfile = new FileStream(fileName + ".bin", FileMode.Create);
                     using (BinaryWriter binWriter = new BinaryWriter(fsBINfile))
                     using (StreamWriter HfileWriter = new StreamWriter(fsHfile))
                     {
@@ -123,12 +123,12 @@ namespace VELRENIASerFlashImg
                         UInt32 dataAddr = 0x40000;
                         UInt32 byteCount = 0;
                         UInt32 toWrite = 0;
-                        UInt32 charaCount = 0;
+                        UInt32 charCount = 0;
                         UInt32 userDataAddr = 0;
                         UInt32 uint32Data;
                         UInt16 uint16Data;
                         Byte uint8Data;
-                        UInt32 toRMshift = 0;
+                        UInt32 bankOffset = 0;
                         // The .bin position where the current item started. The copy loop stops
                         // when exactly toWrite bytes of the item have been written.
                         long lastPosition = binWriter.BaseStream.Position;
@@ -165,7 +165,7 @@ namespace VELRENIASerFlashImg
                                         // RMADRH is the bank's offset in the .bin. An item's file
                                         // offset is RMADRH + (ADDR - 0x40000), since dataAddr -
                                         // 0x40000 always equals byteCount at the start of an item.
-                                        toRMshift = toRMshift + 0x100000;
+                                        bankOffset = bankOffset + 0x100000;
                                         dataAddr = 0x40000;
                                         byteCount = 0;
                                     }
@@ -176,8 +176,8 @@ namespace VELRENIASerFlashImg
                                     binWriter.Write(uint8Data);
                                     uint16Data = FontReader.ReadUInt16();
                                     binWriter.Write(uint16Data);
-                                    charaCount = FontReader.ReadUInt32();
-                                    binWriter.Write(charaCount);
+                                    charCount = FontReader.ReadUInt32();
+                                    binWriter.Write(charCount);
                                     userDataAddr = FontReader.ReadUInt32();
                                     binWriter.Write(userDataAddr);
                                     // The character table and pixel data pointers in the file are
@@ -189,7 +189,7 @@ namespace VELRENIASerFlashImg
                                     uint32Data = userDataAddr;
                                     userDataAddr = (FontReader.ReadUInt32()) + dataAddr;
                                     binWriter.Write(userDataAddr);
-                                    HfileWriter.Write("#define {0}_RMADRH   {1} \n", item.Text, ((toRMshift).ToString("X").PadLeft(8, '0')).Insert(0, "0x"));
+                                    HfileWriter.Write("#define {0}_RMADRH   {1} \n", item.Text, ((bankOffset).ToString("X").PadLeft(8, '0')).Insert(0, "0x"));
                                     HfileWriter.Write("#define {0}_ADDR     {1} \n", item.Text, ((dataAddr).ToString("X").PadLeft(8, '0')).Insert(0, "0x"));
                                     HfileWriter.Write("#define {0}_CHARSTBL_ADDR  {1} \n", item.Text, ((uint32Data).ToString("X").PadLeft(8, '0')).Insert(0, "0x"));
                                     HfileWriter.Write("#define {0}_PXDATA_ADDR   {1} \n\n", item.Text, ((userDataAddr).ToString("X").PadLeft(8, '0')).Insert(0, "0x"));
@@ -199,7 +199,7 @@ namespace VELRENIASerFlashImg
 
                                     // Each character entry is 8 bytes (two UInt16 and one UInt32)
                                     // and is copied unchanged.
-                                    for (UInt32 i = 0; i < charaCount; i++)
+                                    for (UInt32 i = 0; i < charCount; i++)
                                     {
                                         uint16Data = FontReader.ReadUInt16();
                                         binWriter.Write(uint16Data);
@@ -212,7 +212,7 @@ namespace VELRENIASerFlashImg
 
                                     // Copies the rest of the file, so header, table and data
                                     // together are exactly toWrite bytes.
-                                    while (binWriter.BaseStream.Position != (Int64)toWrite + lastPosition)
+                                    while (binWriter.BaseStream.Position != toWrite + lastPosition)
                                     {
                                         binWriter.Write(FontReader.ReadByte());
                                         byteCount = byteCount + 1;
@@ -255,7 +255,7 @@ namespace VELRENIASerFlashImg
                                         }
 
                                         lastPosition = binWriter.BaseStream.Position;
-                                        toRMshift = toRMshift + 0x100000;
+                                        bankOffset = bankOffset + 0x100000;
                                         dataAddr = 0x40000;
                                         byteCount = 0;
                                     }
@@ -277,11 +277,11 @@ namespace VELRENIASerFlashImg
                                     binWriter.Write(userDataAddr);
                                     byteCount = byteCount + 12;
 
-                                    HfileWriter.Write("#define {0}_RMADRH   {1} \n", item.Text, ((toRMshift).ToString("X").PadLeft(8, '0')).Insert(0, "0x"));
+                                    HfileWriter.Write("#define {0}_RMADRH   {1} \n", item.Text, ((bankOffset).ToString("X").PadLeft(8, '0')).Insert(0, "0x"));
                                     HfileWriter.Write("#define {0}_ADDR     {1} \n", item.Text, ((dataAddr).ToString("X").PadLeft(8, '0')).Insert(0, "0x"));
                                     HfileWriter.Write("#define {0}_PXDATA_ADDR   {1} \n", item.Text, ((userDataAddr).ToString("X").PadLeft(8, '0')).Insert(0, "0x"));
 
-                                    while (binWriter.BaseStream.Position != (Int64)toWrite + lastPosition)
+                                    while (binWriter.BaseStream.Position != toWrite + lastPosition)
                                     {
                                         binWriter.Write(ImageReader.ReadByte());
                                         byteCount = byteCount + 1;
@@ -398,8 +398,7 @@ namespace VELRENIASerFlashImg
                         }
                     }
                     ProcessStartInfo start = new ProcessStartInfo();
-                    string JLinkPath = JLINKPATH + "\\JLink.exe";
-                    start.FileName = JLinkPath;
+                    start.FileName = JLINKPATH + "\\JLink.exe";
                     // The device name must match the one checked for in JLinkDevices.xml.
                     start.Arguments = "-device S1C31D01_N25Q128 -if SWD -speed 50000 -CommanderScript \"" + scriptFileFullName + "\" -SettingsFile \"" + settingsFileFullName + "\"";
                     // Waiting for J-Link to exit keeps the script and settings files in place
@@ -561,7 +560,7 @@ namespace VELRENIASerFlashImg
         /// Searches each install listed under HKCU\SOFTWARE\SEGGER\J-Link with the same checks as
         /// jLinkPath_check. The last install that passes wins.
         /// </summary>
-        private void reg_reqest()
+        private void reg_request()
         {
             string data;
             // "not_found" stays only when no install subkey was read. This separates "nothing
@@ -650,7 +649,7 @@ namespace VELRENIASerFlashImg
             {
                 tbPath.Enabled = true;
                 btnSearch.Enabled = true;
-                reg_reqest();
+                reg_request();
             }
             else
             {
