@@ -46,7 +46,7 @@ namespace Mivolix
             BinaryWriter w = new BinaryWriter(fs);
 
 
-            if (header == true)
+            if (header)
             {
                 w.Write(Convert.ToUInt16(ImageWidth));
                 w.Write(Convert.ToUInt16(ImageHeight));
@@ -112,7 +112,7 @@ namespace Mivolix
         {
             StringBuilder sb = new StringBuilder();
 
-            if (header == true)
+            if (header)
             {
                 sb.Append(String.Format("{0:X2}\r\n", ImageWidth & 0xFF));
                 sb.Append(String.Format("{0:X2}\r\n", (ImageWidth & 0xFF00) >> 8));
@@ -190,8 +190,7 @@ namespace Mivolix
 
             string outfileName = Path.GetFileName(filename);
 
-            string headerName;
-            headerName = Path.GetFileNameWithoutExtension(filename);
+            string headerName = Path.GetFileNameWithoutExtension(filename);
 
             sb.Append("/* VELRENIAImgConv.exe C header generated file (");
             sb.Append(outfileName);
@@ -220,7 +219,7 @@ namespace Mivolix
             sb.Append("\r\n  }; \n\n");
 
 
-            if (header == true)
+            if (header)
             {
                 sb.Append("const seVELRENIA_ImgStruct ");
                 sb.Append(headerName);
@@ -491,8 +490,7 @@ namespace Mivolix
 	        // layout.
 	        src.Source= new WriteableBitmap(new FormatConvertedBitmap(new BitmapImage(new Uri(fileName)), PixelFormats.Pbgra32,null, 0));
 	
-	        RotateTransform r = new RotateTransform(angle);
-	        src.Transform= r;
+	        src.Transform= new RotateTransform(angle);
 	
 	        src.EndInit();
 
@@ -559,7 +557,7 @@ namespace Mivolix
 			        for (int j = 0; j < w - 1; j++){
                         _pixel oldPixel = new _pixel(rtdata[j + i * w]);
                         _pixel newPixel = new _pixel(rtdata[j + i * w]);
-                        _pixel pixel_right, pixel_crosright, pixel_bottom, pixel_crosleft;
+                        _pixel pixel_right, pixel_bottomleft, pixel_bottom, pixel_bottomright;
 
 				        if ( Format != 0 && Format != 1 ){
 					        // Grey uses the weights 0.299, 0.587 and 0.114. Alpha is left as it
@@ -590,29 +588,27 @@ namespace Mivolix
 				         *		(1/16)
 				         */
 				        pixel_right = new _pixel(rtdata[j + 1 + i * w]);
-				        // In spite of its name, pixel_crosright is the pixel below and to the
-				        // left, and pixel_crosleft is the one below and to the right.
-				        pixel_crosright = new _pixel(rtdata[j - 1 + (i + 1) * w]);
+				        pixel_bottomleft = new _pixel(rtdata[j - 1 + (i + 1) * w]);
 				        pixel_bottom = new _pixel(rtdata[j + (i + 1) * w]);
-				        pixel_crosleft = new _pixel(rtdata[j + 1 + (i + 1) * w]);
+				        pixel_bottomright = new _pixel(rtdata[j + 1 + (i + 1) * w]);
 
 				        // Integer division truncates, so part of the error is dropped. For
 				        // example, an error of 63 gives 27, 11, 19 and 3, which is 60 of 63 passed
 				        // on.
 				        pixel_right.R = System.Convert.ToUInt32(pixel_right.R + tmp_r * 7 / 16);
-				        pixel_crosright.R = System.Convert.ToUInt32(pixel_crosright.R + tmp_r * 3 / 16);
+				        pixel_bottomleft.R = System.Convert.ToUInt32(pixel_bottomleft.R + tmp_r * 3 / 16);
 				        pixel_bottom.R = System.Convert.ToUInt32(pixel_bottom.R + tmp_r * 5 / 16);
-				        pixel_crosleft.R = System.Convert.ToUInt32(pixel_crosleft.R + tmp_r / 16);
+				        pixel_bottomright.R = System.Convert.ToUInt32(pixel_bottomright.R + tmp_r / 16);
 
 				        pixel_right.G = System.Convert.ToUInt32(pixel_right.G + tmp_g * 7 / 16);
-				        pixel_crosright.G = System.Convert.ToUInt32(pixel_crosright.G + tmp_g * 3 / 16);
+				        pixel_bottomleft.G = System.Convert.ToUInt32(pixel_bottomleft.G + tmp_g * 3 / 16);
 				        pixel_bottom.G = System.Convert.ToUInt32(pixel_bottom.G + tmp_g * 5 / 16);
-				        pixel_crosleft.G = System.Convert.ToUInt32(pixel_crosleft.G + tmp_g / 16);
+				        pixel_bottomright.G = System.Convert.ToUInt32(pixel_bottomright.G + tmp_g / 16);
 
 				        pixel_right.B = System.Convert.ToUInt32(pixel_right.B + tmp_b * 7 / 16);
-				        pixel_crosright.B = System.Convert.ToUInt32(pixel_crosright.B + tmp_b * 3 / 16);
+				        pixel_bottomleft.B = System.Convert.ToUInt32(pixel_bottomleft.B + tmp_b * 3 / 16);
 				        pixel_bottom.B = System.Convert.ToUInt32(pixel_bottom.B + tmp_b * 5 / 16);
-				        pixel_crosleft.B = System.Convert.ToUInt32(pixel_crosleft.B + tmp_b / 16);
+				        pixel_bottomright.B = System.Convert.ToUInt32(pixel_bottomright.B + tmp_b / 16);
 
 				        // pixel_right here is the final column, which the loop never visits. It is
 				        // quantized now, once its last share of error has arrived.
@@ -634,32 +630,32 @@ namespace Mivolix
 				        if ( i == ( h-2 ) ){
 					        if ( Format != 0 && Format != 1 ){
 						        //Pseudo Grayscale
-						        uint tmpgray = System.Convert.ToUInt32(pixel_crosright.R * 0.299 + pixel_crosright.G * 0.587 + pixel_crosright.B * 0.114);
-						        pixel_crosright.R = tmpgray;
-						        pixel_crosright.G = tmpgray;
-						        pixel_crosright.B = tmpgray;
+						        uint tmpgray = System.Convert.ToUInt32(pixel_bottomleft.R * 0.299 + pixel_bottomleft.G * 0.587 + pixel_bottomleft.B * 0.114);
+						        pixel_bottomleft.R = tmpgray;
+						        pixel_bottomleft.G = tmpgray;
+						        pixel_bottomleft.B = tmpgray;
 						        tmpgray = System.Convert.ToUInt32(pixel_bottom.R * 0.299 + pixel_bottom.G * 0.587 + pixel_bottom.B * 0.114);
 						        pixel_bottom.R = tmpgray;
 						        pixel_bottom.G = tmpgray;
 						        pixel_bottom.B = tmpgray;
-						        tmpgray = System.Convert.ToUInt32(pixel_crosleft.R * 0.299 + pixel_crosleft.G * 0.587 + pixel_crosleft.B * 0.114);
-						        pixel_crosleft.R = tmpgray;
-						        pixel_crosleft.G = tmpgray;
-						        pixel_crosleft.B = tmpgray;
+						        tmpgray = System.Convert.ToUInt32(pixel_bottomright.R * 0.299 + pixel_bottomright.G * 0.587 + pixel_bottomright.B * 0.114);
+						        pixel_bottomright.R = tmpgray;
+						        pixel_bottomright.G = tmpgray;
+						        pixel_bottomright.B = tmpgray;
 						        //Edgr Line Clear
 					        }
-					        pixel_crosright.A &= mask;
-					        pixel_crosright.R &= mask;
-					        pixel_crosright.G &= mask;
-					        pixel_crosright.B &= mask;
+					        pixel_bottomleft.A &= mask;
+					        pixel_bottomleft.R &= mask;
+					        pixel_bottomleft.G &= mask;
+					        pixel_bottomleft.B &= mask;
 					        pixel_bottom.A &= mask;
 					        pixel_bottom.R &= mask;
 					        pixel_bottom.G &= mask;
 					        pixel_bottom.B &= mask;
-					        pixel_crosleft.A &= mask;
-					        pixel_crosleft.R &= mask;
-					        pixel_crosleft.G &= mask;
-					        pixel_crosleft.B &= mask;
+					        pixel_bottomright.A &= mask;
+					        pixel_bottomright.R &= mask;
+					        pixel_bottomright.G &= mask;
+					        pixel_bottomright.B &= mask;
 				        }
 				        // The neighbours are written back only after all three channels and the
 				        // edge quantization are done. Each later pixel then reads these updated
@@ -667,9 +663,9 @@ namespace Mivolix
 				        rtdata[j + 1 + i * w] = pixel_right.getARGB();
 				        // In the first column there is no pixel below-left; j - 1 would wrap to the
 				        // end of the row above, so that share of the error is dropped.
-				        if ( j > 0 ) rtdata[j - 1 + (i + 1) * w] = pixel_crosright.getARGB();
+				        if ( j > 0 ) rtdata[j - 1 + (i + 1) * w] = pixel_bottomleft.getARGB();
 				        rtdata[j + (i + 1) * w] = pixel_bottom.getARGB();
-				        rtdata[j + 1 + (i + 1) * w] = pixel_crosleft.getARGB();
+				        rtdata[j + 1 + (i + 1) * w] = pixel_bottomright.getARGB();
 			        }
 		        }
 	        }else if ( Filter == 1 ){
@@ -680,8 +676,8 @@ namespace Mivolix
 			        for (int j = 0; j < w - 2; j++){
                         _pixel oldPixel = new _pixel(rtdata[j + i * w]);
                         _pixel newPixel = new _pixel(rtdata[j + i * w]);
-                        _pixel pixel_right_1, pixel_right_2, pixel_crosright_2, pixel_crosright_1, pixel_bottom, pixel_crosleft_1, pixel_crosleft_2,
-                            pixel_crosright_s2, pixel_crosright_s1, pixel_bottom_s, pixel_crosleft_s1, pixel_crosleft_s2;
+                        _pixel pixel_right_1, pixel_right_2, pixel_bottomleft_2, pixel_bottomleft_1, pixel_bottom, pixel_bottomright_1, pixel_bottomright_2,
+                            pixel_bottomleft_s2, pixel_bottomleft_s1, pixel_bottom_s, pixel_bottomright_s1, pixel_bottomright_s2;
 
                         if (Format != 0 && Format != 1)
                         {
@@ -712,61 +708,61 @@ namespace Mivolix
 				        pixel_right_1 = new _pixel(rtdata[j + 1 + i * w]);
 				        pixel_right_2 = new _pixel(rtdata[j + 2 + i * w]);
 				
-				        pixel_crosright_2 = new _pixel(rtdata[j - 2 + (i + 1) * w]);
-				        pixel_crosright_1 = new _pixel(rtdata[j - 1 + (i + 1) * w]);
+				        pixel_bottomleft_2 = new _pixel(rtdata[j - 2 + (i + 1) * w]);
+				        pixel_bottomleft_1 = new _pixel(rtdata[j - 1 + (i + 1) * w]);
 				        pixel_bottom = new _pixel(rtdata[j + (i + 1) * w]);
-				        pixel_crosleft_1 = new _pixel(rtdata[j + 1 + (i + 1) * w]);
-				        pixel_crosleft_2 = new _pixel(rtdata[j + 2 + (i + 1) * w]);
+				        pixel_bottomright_1 = new _pixel(rtdata[j + 1 + (i + 1) * w]);
+				        pixel_bottomright_2 = new _pixel(rtdata[j + 2 + (i + 1) * w]);
 				
-				        pixel_crosright_s2 = new _pixel(rtdata[j - 2 + (i + 2) * w]);
-				        pixel_crosright_s1 = new _pixel(rtdata[j - 1 + (i + 2) * w]);
+				        pixel_bottomleft_s2 = new _pixel(rtdata[j - 2 + (i + 2) * w]);
+				        pixel_bottomleft_s1 = new _pixel(rtdata[j - 1 + (i + 2) * w]);
 				        pixel_bottom_s = new _pixel(rtdata[j + (i + 2) * w]);
-				        pixel_crosleft_s1 = new _pixel(rtdata[j + 1 + (i + 2) * w]);
-				        pixel_crosleft_s2 = new _pixel(rtdata[j + 2 + (i + 2) * w]);
+				        pixel_bottomright_s1 = new _pixel(rtdata[j + 1 + (i + 2) * w]);
+				        pixel_bottomright_s2 = new _pixel(rtdata[j + 2 + (i + 2) * w]);
 
 				
 				        // The weights total 48, with each share truncated toward zero. For
 				        // example, an error of 48 passes on 7, 5, 3, 1, 5, 3, 7, 5, 5, 3, 3 and 1.
 				        pixel_right_1.R = System.Convert.ToUInt32(pixel_right_1.R + tmp_r * 7/ 48);
 				        pixel_right_2.R = System.Convert.ToUInt32(pixel_right_2.R + tmp_r * 5/ 48);
-				        pixel_crosright_2.R = System.Convert.ToUInt32(pixel_crosright_2.R + tmp_r *3 / 48);
-				        pixel_crosright_s2.R = System.Convert.ToUInt32(pixel_crosright_s2.R + tmp_r * 1/ 48);
-				        pixel_crosright_1.R = System.Convert.ToUInt32(pixel_crosright_1.R + tmp_r * 5/ 48);
-				        pixel_crosright_s1.R = System.Convert.ToUInt32(pixel_crosright_s1.R + tmp_r * 3/ 48);
+				        pixel_bottomleft_2.R = System.Convert.ToUInt32(pixel_bottomleft_2.R + tmp_r *3 / 48);
+				        pixel_bottomleft_s2.R = System.Convert.ToUInt32(pixel_bottomleft_s2.R + tmp_r * 1/ 48);
+				        pixel_bottomleft_1.R = System.Convert.ToUInt32(pixel_bottomleft_1.R + tmp_r * 5/ 48);
+				        pixel_bottomleft_s1.R = System.Convert.ToUInt32(pixel_bottomleft_s1.R + tmp_r * 3/ 48);
 				        pixel_bottom.R = System.Convert.ToUInt32(pixel_bottom.R + tmp_r * 7/ 48);
 				        pixel_bottom_s.R = System.Convert.ToUInt32(pixel_bottom_s.R + tmp_r * 5/ 48);
-				        pixel_crosleft_1.R = System.Convert.ToUInt32(pixel_crosleft_1.R + tmp_r * 5/ 48);
-				        pixel_crosleft_s1.R = System.Convert.ToUInt32(pixel_crosleft_s1.R + tmp_r * 3/ 48);
-				        pixel_crosleft_2.R = System.Convert.ToUInt32(pixel_crosleft_2.R + tmp_r * 3/ 48);
-				        pixel_crosleft_s2.R = System.Convert.ToUInt32(pixel_crosleft_s2.R + tmp_r / 48);
+				        pixel_bottomright_1.R = System.Convert.ToUInt32(pixel_bottomright_1.R + tmp_r * 5/ 48);
+				        pixel_bottomright_s1.R = System.Convert.ToUInt32(pixel_bottomright_s1.R + tmp_r * 3/ 48);
+				        pixel_bottomright_2.R = System.Convert.ToUInt32(pixel_bottomright_2.R + tmp_r * 3/ 48);
+				        pixel_bottomright_s2.R = System.Convert.ToUInt32(pixel_bottomright_s2.R + tmp_r / 48);
 
 				
 				        pixel_right_1.G = System.Convert.ToUInt32(pixel_right_1.G + tmp_g * 7/ 48);
 				        pixel_right_2.G = System.Convert.ToUInt32(pixel_right_2.G + tmp_g * 5/ 48);
-				        pixel_crosright_2.G = System.Convert.ToUInt32(pixel_crosright_2.G + tmp_g *3 / 48);
-				        pixel_crosright_s2.G = System.Convert.ToUInt32(pixel_crosright_s2.G + tmp_g * 1/ 48);
-				        pixel_crosright_1.G = System.Convert.ToUInt32(pixel_crosright_1.G + tmp_g * 5/ 48);
-				        pixel_crosright_s1.G = System.Convert.ToUInt32(pixel_crosright_s1.G + tmp_g * 3/ 48);
+				        pixel_bottomleft_2.G = System.Convert.ToUInt32(pixel_bottomleft_2.G + tmp_g *3 / 48);
+				        pixel_bottomleft_s2.G = System.Convert.ToUInt32(pixel_bottomleft_s2.G + tmp_g * 1/ 48);
+				        pixel_bottomleft_1.G = System.Convert.ToUInt32(pixel_bottomleft_1.G + tmp_g * 5/ 48);
+				        pixel_bottomleft_s1.G = System.Convert.ToUInt32(pixel_bottomleft_s1.G + tmp_g * 3/ 48);
 				        pixel_bottom.G = System.Convert.ToUInt32(pixel_bottom.G + tmp_g * 7/ 48);
 				        pixel_bottom_s.G = System.Convert.ToUInt32(pixel_bottom_s.G + tmp_g * 5/ 48);
-				        pixel_crosleft_1.G = System.Convert.ToUInt32(pixel_crosleft_1.G + tmp_g * 5/ 48);
-				        pixel_crosleft_s1.G = System.Convert.ToUInt32(pixel_crosleft_s1.G + tmp_g * 3/ 48);
-				        pixel_crosleft_2.G = System.Convert.ToUInt32(pixel_crosleft_2.G + tmp_g * 3/ 48);
-				        pixel_crosleft_s2.G = System.Convert.ToUInt32(pixel_crosleft_s2.G + tmp_g / 48);
+				        pixel_bottomright_1.G = System.Convert.ToUInt32(pixel_bottomright_1.G + tmp_g * 5/ 48);
+				        pixel_bottomright_s1.G = System.Convert.ToUInt32(pixel_bottomright_s1.G + tmp_g * 3/ 48);
+				        pixel_bottomright_2.G = System.Convert.ToUInt32(pixel_bottomright_2.G + tmp_g * 3/ 48);
+				        pixel_bottomright_s2.G = System.Convert.ToUInt32(pixel_bottomright_s2.G + tmp_g / 48);
 
 
 				        pixel_right_1.B = System.Convert.ToUInt32(pixel_right_1.B + tmp_b * 7/ 48);
 				        pixel_right_2.B = System.Convert.ToUInt32(pixel_right_2.B + tmp_b * 5/ 48);
-				        pixel_crosright_2.B = System.Convert.ToUInt32(pixel_crosright_2.B + tmp_b *3 / 48);
-				        pixel_crosright_s2.B = System.Convert.ToUInt32(pixel_crosright_s2.B + tmp_b * 1/ 48);
-				        pixel_crosright_1.B = System.Convert.ToUInt32(pixel_crosright_1.B + tmp_b * 5/ 48);
-				        pixel_crosright_s1.B = System.Convert.ToUInt32(pixel_crosright_s1.B + tmp_b * 3/ 48);
+				        pixel_bottomleft_2.B = System.Convert.ToUInt32(pixel_bottomleft_2.B + tmp_b *3 / 48);
+				        pixel_bottomleft_s2.B = System.Convert.ToUInt32(pixel_bottomleft_s2.B + tmp_b * 1/ 48);
+				        pixel_bottomleft_1.B = System.Convert.ToUInt32(pixel_bottomleft_1.B + tmp_b * 5/ 48);
+				        pixel_bottomleft_s1.B = System.Convert.ToUInt32(pixel_bottomleft_s1.B + tmp_b * 3/ 48);
 				        pixel_bottom.B = System.Convert.ToUInt32(pixel_bottom.B + tmp_b * 7/ 48);
 				        pixel_bottom_s.B = System.Convert.ToUInt32(pixel_bottom_s.B + tmp_b * 5/ 48);
-				        pixel_crosleft_1.B = System.Convert.ToUInt32(pixel_crosleft_1.B + tmp_b * 5/ 48);
-				        pixel_crosleft_s1.B = System.Convert.ToUInt32(pixel_crosleft_s1.B + tmp_b * 3/ 48);
-				        pixel_crosleft_2.B = System.Convert.ToUInt32(pixel_crosleft_2.B + tmp_b * 3/ 48);
-				        pixel_crosleft_s2.B = System.Convert.ToUInt32(pixel_crosleft_s2.B + tmp_b / 48);
+				        pixel_bottomright_1.B = System.Convert.ToUInt32(pixel_bottomright_1.B + tmp_b * 5/ 48);
+				        pixel_bottomright_s1.B = System.Convert.ToUInt32(pixel_bottomright_s1.B + tmp_b * 3/ 48);
+				        pixel_bottomright_2.B = System.Convert.ToUInt32(pixel_bottomright_2.B + tmp_b * 3/ 48);
+				        pixel_bottomright_s2.B = System.Convert.ToUInt32(pixel_bottomright_s2.B + tmp_b / 48);
 
 				        // Both columns to the right are final once j reaches w-3, so they are
 				        // quantized here.
@@ -798,22 +794,22 @@ namespace Mivolix
 				        // targets are quantized.
 				        if ( i == (h-3) ){
 					        if ( Format != 0 && Format != 1 ){
-						        uint tmpgray = System.Convert.ToUInt32(pixel_crosright_1.R * 0.299 + pixel_crosright_1.G * 0.587 + pixel_crosright_1.B * 0.114);
-						        pixel_crosright_1.R = tmpgray;
-						        pixel_crosright_1.G = tmpgray;
-						        pixel_crosright_1.B = tmpgray;
-						        tmpgray = System.Convert.ToUInt32(pixel_crosright_s1.R * 0.299 + pixel_crosright_s1.G * 0.587 + pixel_crosright_s1.B * 0.114);
-						        pixel_crosright_s1.R = tmpgray;
-						        pixel_crosright_s1.G = tmpgray;
-						        pixel_crosright_s1.B = tmpgray;
-						        tmpgray = System.Convert.ToUInt32(pixel_crosright_2.R * 0.299 + pixel_crosright_2.G * 0.587 + pixel_crosright_2.B * 0.114);
-						        pixel_crosright_2.R = tmpgray;
-						        pixel_crosright_2.G = tmpgray;
-						        pixel_crosright_2.B = tmpgray;
-						        tmpgray = System.Convert.ToUInt32(pixel_crosright_s2.R * 0.299 + pixel_crosright_s2.G * 0.587 + pixel_crosright_s2.B * 0.114);
-						        pixel_crosright_s2.R = tmpgray;
-						        pixel_crosright_s2.G = tmpgray;
-						        pixel_crosright_s2.B = tmpgray;
+						        uint tmpgray = System.Convert.ToUInt32(pixel_bottomleft_1.R * 0.299 + pixel_bottomleft_1.G * 0.587 + pixel_bottomleft_1.B * 0.114);
+						        pixel_bottomleft_1.R = tmpgray;
+						        pixel_bottomleft_1.G = tmpgray;
+						        pixel_bottomleft_1.B = tmpgray;
+						        tmpgray = System.Convert.ToUInt32(pixel_bottomleft_s1.R * 0.299 + pixel_bottomleft_s1.G * 0.587 + pixel_bottomleft_s1.B * 0.114);
+						        pixel_bottomleft_s1.R = tmpgray;
+						        pixel_bottomleft_s1.G = tmpgray;
+						        pixel_bottomleft_s1.B = tmpgray;
+						        tmpgray = System.Convert.ToUInt32(pixel_bottomleft_2.R * 0.299 + pixel_bottomleft_2.G * 0.587 + pixel_bottomleft_2.B * 0.114);
+						        pixel_bottomleft_2.R = tmpgray;
+						        pixel_bottomleft_2.G = tmpgray;
+						        pixel_bottomleft_2.B = tmpgray;
+						        tmpgray = System.Convert.ToUInt32(pixel_bottomleft_s2.R * 0.299 + pixel_bottomleft_s2.G * 0.587 + pixel_bottomleft_s2.B * 0.114);
+						        pixel_bottomleft_s2.R = tmpgray;
+						        pixel_bottomleft_s2.G = tmpgray;
+						        pixel_bottomleft_s2.B = tmpgray;
 						        tmpgray = System.Convert.ToUInt32(pixel_bottom.R * 0.299 + pixel_bottom.G * 0.587 + pixel_bottom.B * 0.114);
 						        pixel_bottom.R = tmpgray;
 						        pixel_bottom.G = tmpgray;
@@ -822,77 +818,77 @@ namespace Mivolix
 						        pixel_bottom_s.R = tmpgray;
 						        pixel_bottom_s.G = tmpgray;
 						        pixel_bottom_s.B = tmpgray;
-						        tmpgray = System.Convert.ToUInt32(pixel_crosleft_1.R * 0.299 + pixel_crosleft_1.G * 0.587 + pixel_crosleft_1.B * 0.114);
-						        pixel_crosleft_1.R = tmpgray;
-						        pixel_crosleft_1.G = tmpgray;
-						        pixel_crosleft_1.B = tmpgray;
-						        tmpgray = System.Convert.ToUInt32(pixel_crosleft_s1.R * 0.299 + pixel_crosleft_s1.G * 0.587 + pixel_crosleft_s1.B * 0.114);
-						        pixel_crosleft_s1.R = tmpgray;
-						        pixel_crosleft_s1.G = tmpgray;
-						        pixel_crosleft_s1.B = tmpgray;
-						        tmpgray = System.Convert.ToUInt32(pixel_crosleft_2.R * 0.299 + pixel_crosleft_2.G * 0.587 + pixel_crosleft_2.B * 0.114);
-						        pixel_crosleft_2.R = tmpgray;
-						        pixel_crosleft_2.G = tmpgray;
-						        pixel_crosleft_2.B = tmpgray;
-						        tmpgray = System.Convert.ToUInt32(pixel_crosleft_s2.R * 0.299 + pixel_crosleft_s2.G * 0.587 + pixel_crosleft_s2.B * 0.114);
-						        pixel_crosleft_s2.R = tmpgray;
-						        pixel_crosleft_s2.G = tmpgray;
-						        pixel_crosleft_s2.B = tmpgray;
+						        tmpgray = System.Convert.ToUInt32(pixel_bottomright_1.R * 0.299 + pixel_bottomright_1.G * 0.587 + pixel_bottomright_1.B * 0.114);
+						        pixel_bottomright_1.R = tmpgray;
+						        pixel_bottomright_1.G = tmpgray;
+						        pixel_bottomright_1.B = tmpgray;
+						        tmpgray = System.Convert.ToUInt32(pixel_bottomright_s1.R * 0.299 + pixel_bottomright_s1.G * 0.587 + pixel_bottomright_s1.B * 0.114);
+						        pixel_bottomright_s1.R = tmpgray;
+						        pixel_bottomright_s1.G = tmpgray;
+						        pixel_bottomright_s1.B = tmpgray;
+						        tmpgray = System.Convert.ToUInt32(pixel_bottomright_2.R * 0.299 + pixel_bottomright_2.G * 0.587 + pixel_bottomright_2.B * 0.114);
+						        pixel_bottomright_2.R = tmpgray;
+						        pixel_bottomright_2.G = tmpgray;
+						        pixel_bottomright_2.B = tmpgray;
+						        tmpgray = System.Convert.ToUInt32(pixel_bottomright_s2.R * 0.299 + pixel_bottomright_s2.G * 0.587 + pixel_bottomright_s2.B * 0.114);
+						        pixel_bottomright_s2.R = tmpgray;
+						        pixel_bottomright_s2.G = tmpgray;
+						        pixel_bottomright_s2.B = tmpgray;
 						        //Edgr Line Clear
 					        }
-					        pixel_crosright_1.A &= mask;
-					        pixel_crosright_s1.A &= mask;
-					        pixel_crosright_2.A &= mask;
-					        pixel_crosright_s2.A &= mask;
+					        pixel_bottomleft_1.A &= mask;
+					        pixel_bottomleft_s1.A &= mask;
+					        pixel_bottomleft_2.A &= mask;
+					        pixel_bottomleft_s2.A &= mask;
 					        pixel_bottom.A &= mask;
 					        pixel_bottom_s.A &= mask;
-					        pixel_crosleft_1.A &= mask;
-					        pixel_crosleft_s1.A &= mask;
-					        pixel_crosleft_2.A &= mask;
-					        pixel_crosleft_s2.A &= mask;
-					        pixel_crosright_1.R &= mask;
-					        pixel_crosright_s1.R &= mask;
-					        pixel_crosright_2.R &= mask;
-					        pixel_crosright_s2.R &= mask;
+					        pixel_bottomright_1.A &= mask;
+					        pixel_bottomright_s1.A &= mask;
+					        pixel_bottomright_2.A &= mask;
+					        pixel_bottomright_s2.A &= mask;
+					        pixel_bottomleft_1.R &= mask;
+					        pixel_bottomleft_s1.R &= mask;
+					        pixel_bottomleft_2.R &= mask;
+					        pixel_bottomleft_s2.R &= mask;
 					        pixel_bottom.R &= mask;
 					        pixel_bottom_s.R &= mask;
-					        pixel_crosleft_1.R &= mask;
-					        pixel_crosleft_s1.R &= mask;
-					        pixel_crosleft_2.R &= mask;
-					        pixel_crosleft_s2.R &= mask;
-					        pixel_crosright_1.G &= mask;
-					        pixel_crosright_s1.G &= mask;
-					        pixel_crosright_2.G &= mask;
-					        pixel_crosright_s2.G &= mask;
+					        pixel_bottomright_1.R &= mask;
+					        pixel_bottomright_s1.R &= mask;
+					        pixel_bottomright_2.R &= mask;
+					        pixel_bottomright_s2.R &= mask;
+					        pixel_bottomleft_1.G &= mask;
+					        pixel_bottomleft_s1.G &= mask;
+					        pixel_bottomleft_2.G &= mask;
+					        pixel_bottomleft_s2.G &= mask;
 					        pixel_bottom.G &= mask;
 					        pixel_bottom_s.G &= mask;
-					        pixel_crosleft_1.G &= mask;
-					        pixel_crosleft_s1.G &= mask;
-					        pixel_crosleft_2.G &= mask;
-					        pixel_crosleft_s2.G &= mask;
-					        pixel_crosright_1.B &= mask;
-					        pixel_crosright_s1.B &= mask;
-					        pixel_crosright_2.B &= mask;
-					        pixel_crosright_s2.B &= mask;
+					        pixel_bottomright_1.G &= mask;
+					        pixel_bottomright_s1.G &= mask;
+					        pixel_bottomright_2.G &= mask;
+					        pixel_bottomright_s2.G &= mask;
+					        pixel_bottomleft_1.B &= mask;
+					        pixel_bottomleft_s1.B &= mask;
+					        pixel_bottomleft_2.B &= mask;
+					        pixel_bottomleft_s2.B &= mask;
 					        pixel_bottom.B &= mask;
 					        pixel_bottom_s.B &= mask;
-					        pixel_crosleft_1.B &= mask;
-					        pixel_crosleft_s1.B &= mask;
-					        pixel_crosleft_2.B &= mask;
-					        pixel_crosleft_s2.B &= mask;
+					        pixel_bottomright_1.B &= mask;
+					        pixel_bottomright_s1.B &= mask;
+					        pixel_bottomright_2.B &= mask;
+					        pixel_bottomright_s2.B &= mask;
 				        }
 				        rtdata[j + 1 + i * w] = pixel_right_1.getARGB();
 				        rtdata[j + 2 + i * w] = pixel_right_2.getARGB();
-				        if ( j > 1 ) rtdata[j - 2 + (i + 1) * w] = pixel_crosright_2.getARGB();
-				        if ( j > 0 ) rtdata[j - 1 + (i + 1) * w] = pixel_crosright_1.getARGB();
+				        if ( j > 1 ) rtdata[j - 2 + (i + 1) * w] = pixel_bottomleft_2.getARGB();
+				        if ( j > 0 ) rtdata[j - 1 + (i + 1) * w] = pixel_bottomleft_1.getARGB();
 				        rtdata[j + (i + 1) * w] = pixel_bottom.getARGB();
-				        rtdata[j + 1 + (i + 1) * w] = pixel_crosleft_1.getARGB();
-				        rtdata[j + 2 + (i + 1) * w] = pixel_crosleft_2.getARGB();
-				        if ( j > 1 ) rtdata[j - 2 + (i + 2) * w] = pixel_crosright_s2.getARGB();
-				        if ( j > 0 ) rtdata[j - 1 + (i + 2) * w] = pixel_crosright_s1.getARGB();
+				        rtdata[j + 1 + (i + 1) * w] = pixel_bottomright_1.getARGB();
+				        rtdata[j + 2 + (i + 1) * w] = pixel_bottomright_2.getARGB();
+				        if ( j > 1 ) rtdata[j - 2 + (i + 2) * w] = pixel_bottomleft_s2.getARGB();
+				        if ( j > 0 ) rtdata[j - 1 + (i + 2) * w] = pixel_bottomleft_s1.getARGB();
 				        rtdata[j + (i + 2) * w] = pixel_bottom_s.getARGB();
-				        rtdata[j + 1 + (i + 2) * w] = pixel_crosleft_s1.getARGB();
-				        rtdata[j + 2 + (i + 2) * w] = pixel_crosleft_s2.getARGB();
+				        rtdata[j + 1 + (i + 2) * w] = pixel_bottomright_s1.getARGB();
+				        rtdata[j + 2 + (i + 2) * w] = pixel_bottomright_s2.getARGB();
 
 			        }
 		        }
@@ -903,7 +899,7 @@ namespace Mivolix
 			        for (int j = 0; j < w - 2; j++){
                         _pixel oldPixel = new _pixel(rtdata[j + i * w]);
                         _pixel newPixel = new _pixel(rtdata[j + i * w]);
-                        _pixel pixel_right_1, pixel_right_2, pixel_crosright_2, pixel_crosright_1, pixel_bottom, pixel_crosleft_1, pixel_crosleft_2;
+                        _pixel pixel_right_1, pixel_right_2, pixel_bottomleft_2, pixel_bottomleft_1, pixel_bottom, pixel_bottomright_1, pixel_bottomright_2;
 
                         if (Format != 0 && Format != 1)
                         {
@@ -933,38 +929,38 @@ namespace Mivolix
 				         */
 				        pixel_right_1 = new _pixel(rtdata[j + 1 + i * w]);
 				        pixel_right_2 = new _pixel(rtdata[j + 2 + i * w]);
-				        pixel_crosright_2 = new _pixel(rtdata[j - 2 + (i + 1) * w]);
-				        pixel_crosright_1 = new _pixel(rtdata[j - 1 + (i + 1) * w]);
+				        pixel_bottomleft_2 = new _pixel(rtdata[j - 2 + (i + 1) * w]);
+				        pixel_bottomleft_1 = new _pixel(rtdata[j - 1 + (i + 1) * w]);
 				        pixel_bottom = new _pixel(rtdata[j + (i + 1) * w]);
-				        pixel_crosleft_1 = new _pixel(rtdata[j + 1 + (i + 1) * w]);
-				        pixel_crosleft_2 = new _pixel(rtdata[j + 2 + (i + 1) * w]);
+				        pixel_bottomright_1 = new _pixel(rtdata[j + 1 + (i + 1) * w]);
+				        pixel_bottomright_2 = new _pixel(rtdata[j + 2 + (i + 1) * w]);
 
 				
 				        // The weights total 32. For example, an error of 32 passes on 8, 4, 2, 4,
 				        // 8, 4 and 2.
 				        pixel_right_1.R = System.Convert.ToUInt32(pixel_right_1.R + tmp_r * 8 / 32);
 				        pixel_right_2.R = System.Convert.ToUInt32(pixel_right_2.R + tmp_r * 4 / 32);
-				        pixel_crosright_2.R = System.Convert.ToUInt32(pixel_crosright_2.R + tmp_r * 2 / 32);
-				        pixel_crosright_1.R = System.Convert.ToUInt32(pixel_crosright_1.R + tmp_r * 4 / 32);
+				        pixel_bottomleft_2.R = System.Convert.ToUInt32(pixel_bottomleft_2.R + tmp_r * 2 / 32);
+				        pixel_bottomleft_1.R = System.Convert.ToUInt32(pixel_bottomleft_1.R + tmp_r * 4 / 32);
 				        pixel_bottom.R = System.Convert.ToUInt32(pixel_bottom.R + tmp_r * 8 / 32);
-				        pixel_crosleft_1.R = System.Convert.ToUInt32(pixel_crosleft_1.R + tmp_r * 4 / 32);
-				        pixel_crosleft_2.R = System.Convert.ToUInt32(pixel_crosleft_2.R + tmp_r * 2 / 32);
+				        pixel_bottomright_1.R = System.Convert.ToUInt32(pixel_bottomright_1.R + tmp_r * 4 / 32);
+				        pixel_bottomright_2.R = System.Convert.ToUInt32(pixel_bottomright_2.R + tmp_r * 2 / 32);
 				
 				        pixel_right_1.G = System.Convert.ToUInt32(pixel_right_1.G + tmp_g * 8 / 32);
 				        pixel_right_2.G = System.Convert.ToUInt32(pixel_right_2.G + tmp_g * 4 / 32);
-				        pixel_crosright_2.G = System.Convert.ToUInt32(pixel_crosright_2.G + tmp_g * 2 / 32);
-				        pixel_crosright_1.G = System.Convert.ToUInt32(pixel_crosright_1.G + tmp_g * 4 / 32);
+				        pixel_bottomleft_2.G = System.Convert.ToUInt32(pixel_bottomleft_2.G + tmp_g * 2 / 32);
+				        pixel_bottomleft_1.G = System.Convert.ToUInt32(pixel_bottomleft_1.G + tmp_g * 4 / 32);
 				        pixel_bottom.G = System.Convert.ToUInt32(pixel_bottom.G + tmp_g * 8 / 32);
-				        pixel_crosleft_1.G = System.Convert.ToUInt32(pixel_crosleft_1.G + tmp_g * 4 / 32);
-				        pixel_crosleft_2.G = System.Convert.ToUInt32(pixel_crosleft_2.G + tmp_g * 2 / 32);
+				        pixel_bottomright_1.G = System.Convert.ToUInt32(pixel_bottomright_1.G + tmp_g * 4 / 32);
+				        pixel_bottomright_2.G = System.Convert.ToUInt32(pixel_bottomright_2.G + tmp_g * 2 / 32);
 				
 				        pixel_right_1.B = System.Convert.ToUInt32(pixel_right_1.B + tmp_b * 8 / 32);
 				        pixel_right_2.B = System.Convert.ToUInt32(pixel_right_2.B + tmp_b * 4 / 32);
-				        pixel_crosright_2.B = System.Convert.ToUInt32(pixel_crosright_2.B + tmp_b * 2 / 32);
-				        pixel_crosright_1.B = System.Convert.ToUInt32(pixel_crosright_1.B + tmp_b * 4 / 32);
+				        pixel_bottomleft_2.B = System.Convert.ToUInt32(pixel_bottomleft_2.B + tmp_b * 2 / 32);
+				        pixel_bottomleft_1.B = System.Convert.ToUInt32(pixel_bottomleft_1.B + tmp_b * 4 / 32);
 				        pixel_bottom.B = System.Convert.ToUInt32(pixel_bottom.B + tmp_b * 8 / 32);
-				        pixel_crosleft_1.B = System.Convert.ToUInt32(pixel_crosleft_1.B + tmp_b * 4 / 32);
-				        pixel_crosleft_2.B = System.Convert.ToUInt32(pixel_crosleft_2.B + tmp_b * 2 / 32);
+				        pixel_bottomright_1.B = System.Convert.ToUInt32(pixel_bottomright_1.B + tmp_b * 4 / 32);
+				        pixel_bottomright_2.B = System.Convert.ToUInt32(pixel_bottomright_2.B + tmp_b * 2 / 32);
 
 				        if ( j == (w-3) ){
 					        if ( Format != 0 && Format != 1 ){
@@ -993,56 +989,56 @@ namespace Mivolix
 				        if ( i == (h-2) ){
 					        if ( Format != 0 && Format != 1 ){
 						        uint tmpgray;
-						        tmpgray = System.Convert.ToUInt32(pixel_crosright_2.R * 0.299 + pixel_crosright_2.G * 0.587 + pixel_crosright_2.B * 0.114)&mask;
-						        pixel_crosright_2.R = tmpgray;
-						        pixel_crosright_2.G = tmpgray;
-						        pixel_crosright_2.B = tmpgray;
-						        tmpgray = System.Convert.ToUInt32(pixel_crosright_1.R * 0.299 + pixel_crosright_1.G * 0.587 + pixel_crosright_1.B * 0.114)&mask;
-						        pixel_crosright_1.R = tmpgray;
-						        pixel_crosright_1.G = tmpgray;
-						        pixel_crosright_1.B = tmpgray;
+						        tmpgray = System.Convert.ToUInt32(pixel_bottomleft_2.R * 0.299 + pixel_bottomleft_2.G * 0.587 + pixel_bottomleft_2.B * 0.114)&mask;
+						        pixel_bottomleft_2.R = tmpgray;
+						        pixel_bottomleft_2.G = tmpgray;
+						        pixel_bottomleft_2.B = tmpgray;
+						        tmpgray = System.Convert.ToUInt32(pixel_bottomleft_1.R * 0.299 + pixel_bottomleft_1.G * 0.587 + pixel_bottomleft_1.B * 0.114)&mask;
+						        pixel_bottomleft_1.R = tmpgray;
+						        pixel_bottomleft_1.G = tmpgray;
+						        pixel_bottomleft_1.B = tmpgray;
 						        tmpgray = System.Convert.ToUInt32(pixel_bottom.R * 0.299 + pixel_bottom.G * 0.587 + pixel_bottom.B * 0.114)&mask;
 						        pixel_bottom.R = tmpgray;
 						        pixel_bottom.G = tmpgray;
 						        pixel_bottom.B = tmpgray;
-						        tmpgray = System.Convert.ToUInt32(pixel_crosleft_1.R * 0.299 + pixel_crosleft_1.G * 0.587 + pixel_crosleft_1.B * 0.114)&mask;
-						        pixel_crosleft_1.R = tmpgray;
-						        pixel_crosleft_1.G = tmpgray;
-						        pixel_crosleft_1.B = tmpgray;
-						        tmpgray = System.Convert.ToUInt32(pixel_crosleft_2.R * 0.299 + pixel_crosleft_2.G * 0.587 + pixel_crosleft_2.B * 0.114)&mask;
-						        pixel_crosleft_2.R = tmpgray;
-						        pixel_crosleft_2.G = tmpgray;
-						        pixel_crosleft_2.B = tmpgray;
+						        tmpgray = System.Convert.ToUInt32(pixel_bottomright_1.R * 0.299 + pixel_bottomright_1.G * 0.587 + pixel_bottomright_1.B * 0.114)&mask;
+						        pixel_bottomright_1.R = tmpgray;
+						        pixel_bottomright_1.G = tmpgray;
+						        pixel_bottomright_1.B = tmpgray;
+						        tmpgray = System.Convert.ToUInt32(pixel_bottomright_2.R * 0.299 + pixel_bottomright_2.G * 0.587 + pixel_bottomright_2.B * 0.114)&mask;
+						        pixel_bottomright_2.R = tmpgray;
+						        pixel_bottomright_2.G = tmpgray;
+						        pixel_bottomright_2.B = tmpgray;
 						        //Edgr Line Clear
 					        }
-					        pixel_crosright_2.A &= mask;
-					        pixel_crosright_1.A &= mask;
+					        pixel_bottomleft_2.A &= mask;
+					        pixel_bottomleft_1.A &= mask;
 					        pixel_bottom.A &= mask;
-					        pixel_crosleft_1.A &= mask;
-					        pixel_crosleft_2.A &= mask;
-					        pixel_crosright_2.R &= mask;
-					        pixel_crosright_1.R &= mask;
+					        pixel_bottomright_1.A &= mask;
+					        pixel_bottomright_2.A &= mask;
+					        pixel_bottomleft_2.R &= mask;
+					        pixel_bottomleft_1.R &= mask;
 					        pixel_bottom.R &= mask;
-					        pixel_crosleft_1.R &= mask;
-					        pixel_crosleft_2.R &= mask;
-					        pixel_crosright_2.G &= mask;
-					        pixel_crosright_1.G &= mask;
+					        pixel_bottomright_1.R &= mask;
+					        pixel_bottomright_2.R &= mask;
+					        pixel_bottomleft_2.G &= mask;
+					        pixel_bottomleft_1.G &= mask;
 					        pixel_bottom.G &= mask;
-					        pixel_crosleft_1.G &= mask;
-					        pixel_crosleft_2.G &= mask;
-					        pixel_crosright_2.B &= mask;
-					        pixel_crosright_1.B &= mask;
+					        pixel_bottomright_1.G &= mask;
+					        pixel_bottomright_2.G &= mask;
+					        pixel_bottomleft_2.B &= mask;
+					        pixel_bottomleft_1.B &= mask;
 					        pixel_bottom.B &= mask;
-					        pixel_crosleft_1.B &= mask;
-					        pixel_crosleft_2.B &= mask;
+					        pixel_bottomright_1.B &= mask;
+					        pixel_bottomright_2.B &= mask;
 				        }
 				        rtdata[j + 1 + i * w] = pixel_right_1.getARGB();
 				        rtdata[j + 2 + i * w] = pixel_right_2.getARGB();
-				        if ( j > 1 ) rtdata[j - 2 + (i + 1) * w] = pixel_crosright_2.getARGB();
-				        if ( j > 0 ) rtdata[j - 1 + (i + 1) * w] = pixel_crosright_1.getARGB();
+				        if ( j > 1 ) rtdata[j - 2 + (i + 1) * w] = pixel_bottomleft_2.getARGB();
+				        if ( j > 0 ) rtdata[j - 1 + (i + 1) * w] = pixel_bottomleft_1.getARGB();
 				        rtdata[j + (i + 1) * w] = pixel_bottom.getARGB();
-				        rtdata[j + 1 + (i + 1) * w] = pixel_crosleft_1.getARGB();
-				        rtdata[j + 2 + (i + 1) * w] = pixel_crosleft_2.getARGB();
+				        rtdata[j + 1 + (i + 1) * w] = pixel_bottomright_1.getARGB();
+				        rtdata[j + 2 + (i + 1) * w] = pixel_bottomright_2.getARGB();
 
 			        }
 		        }
@@ -1078,8 +1074,7 @@ namespace Mivolix
 
             // The preview is built from the quantized rtdata at 72 dpi, so it shows what the
             // packed data holds.
-            double value = System.Convert.ToDouble(72);
-            WriteableBitmap Result = new WriteableBitmap(w, h, value, value, PixelFormats.Pbgra32, null);
+            WriteableBitmap Result = new WriteableBitmap(w, h, 72, 72, PixelFormats.Pbgra32, null);
 	        Result.WritePixels(new Int32Rect(0, 0, w, h),  rtdata, stride, 0);
 
 
